@@ -802,5 +802,10 @@ namespace Brimerel.MIP.Reader.Calculations
 
             return true;
         }
+
+        public override bool Calculate(List<ResultRow> rows, ResultItem targetItem)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

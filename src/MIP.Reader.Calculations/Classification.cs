@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Calculations.General;
-using Brimerel.MIP.Reader.Calculations.Resources;
 using Brimerel.MIP.Reader.Calculations.StepCalculations.Classification;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Calculations
 {
+    using Brimerel.MIP.Reader.Calculations.Resources;
+
     /// <summary>
     /// Calculates the classification of a measurement.
     /// </summary>

@@ -6,5 +6,10 @@ namespace Brimerel.MIP.Reader.Calculations
         {
             return true;
         }
+
+        public override bool Calculate(System.Collections.Generic.List<ResultDataStructures.ResultRow> rows, ResultDataStructures.ResultItem targetItem)
+        {
+            return true;
+        }
     }
 }
