@@ -33,21 +33,5 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         {
             ResultDataType = type == ResultDataType.NotInitialized ? type : ResultDataType | type;
         }
-
-        /// <summary>
-        /// A copy of the item's settings with no result rows
-        /// </summary>
-        public ResultItem CloneWithoutResults()
-        {
-            return new ResultItem
-            {
-                WavelengthInfo = (WavelengthInfo)WavelengthInfo?.Clone(),
-                IsKinetic = IsKinetic,
-                IsMultipoint = IsMultipoint,
-                IsPolarization = IsPolarization,
-                ResultDataType = ResultDataType,
-                TechnologyType = TechnologyType
-            };
-        }
     }
 }

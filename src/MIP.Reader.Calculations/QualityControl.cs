@@ -45,6 +45,7 @@ namespace Brimerel.MIP.Reader.Calculations
             _excitationWavelength = step.ExcitationWavelength;
             _emissionWavelength = step.EmissionWavelength;
             _qcItems = step.QCItems;
+            _qcItemEvaluator.StepName = step.Name;
             if (_qcItems.Any(q => q.QCSubject == QCSubject.RSquaredFactor))
             {
                 Func<ResultTreeNode, ICalculation> func = node =>

@@ -248,12 +248,12 @@ namespace Brimerel.MIP.Reader.Calculations
                     resultRow.SpecificBlank = result.Well.Replicate.Sample.SpecificBlank;
                     resultRow.IsSpecificBlank = result.Well.Replicate.Sample.IsSpecificBlank;
                     double dilutionFactor = double.NaN;
-                    if (result.Well.Replicate.Sample.SampleType == SampleType.Standard)
+                    if (result.Well.Replicate.Sample.SampleType == SampleType.Control ||
+                        result.Well.Replicate.Sample.SampleType == SampleType.Unknown)
                         dilutionFactor = (double)result.Well.Replicate.Sample.Dilution;
                     resultRow.DilutionFactor = dilutionFactor;
                     double concentration = double.NaN;
-                    if (result.Well.Replicate.Sample.SampleType == SampleType.Control ||
-                        result.Well.Replicate.Sample.SampleType == SampleType.Unknown)
+                    if (result.Well.Replicate.Sample.SampleType == SampleType.Standard)
                         concentration = (double)result.Well.Replicate.Sample.Concentration;
                     resultRow.Concentration = concentration;
                 }

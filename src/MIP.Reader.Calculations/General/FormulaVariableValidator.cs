@@ -151,7 +151,7 @@ namespace Brimerel.MIP.Reader.Calculations.General
             }
 
             //look up source step
-            var node = resultTree.TraverseTree(n => n.Step.Id == step.Id ? n : null) as ResultTreeNode;
+            var node = resultTree.TraverseTree(n => n.Step?.Id == step.Id ? n : null) as ResultTreeNode;
             if (node?.Calculation == null || node.Step == null)
             {
                 errors.Add(new VariableError
@@ -192,7 +192,7 @@ namespace Brimerel.MIP.Reader.Calculations.General
                 errors.Add(new VariableError
                 {
                     CollectionIndex = index,
-                    Message = string.Format(Resources.Calculations.CustomFormulaDataNotReady, variable.Name)
+                    Message = string.Format(Resources.Calculations.CustomFormulaDataNotReady, variable.Name, variable.DataSourceStep.Name)
                 });
                 return false;
             }

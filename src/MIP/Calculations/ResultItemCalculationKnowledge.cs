@@ -24,6 +24,20 @@ namespace Brimerel.MIP.Reader.Calculations
             return newItem;
         }
 
+        //returns a item with identical settings and an empty ResultData; unlike CloneWithoutData it keeps the data type and allows multipoint items
+        public static ResultItem CloneWithoutResults(this ResultItem item)
+        {
+            return new ResultItem()
+            {
+                TechnologyType = item.TechnologyType,
+                WavelengthInfo = (WavelengthInfo)item.WavelengthInfo?.Clone(),
+                IsMultipoint = item.IsMultipoint,
+                IsKinetic = item.IsKinetic,
+                IsPolarization = item.IsPolarization,
+                ResultDataType = item.ResultDataType
+            };
+        }
+
         //returns a item with ResultRows without a measured value
         public static ResultItem CloneWithoutValues(this ResultItem item)
         {

@@ -25,6 +25,8 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
             _calculator = new FormulaCalculator(_tokenizerFactory);
         }
 
+        public string StepName { get; set; }
+
         public bool Evaluate(IEnumerable<QCItem> qcItems, List<ResultRow> input, int? excitationWavelength, int? emissionWavelength, List<ResultRow> output, Dictionary<string, List<double>> calculatedExpressions, List<QCItemError> errors, List<R2Object> r2Values)
         {
             _tokenizerFactory.FormulaVariableTokenizer.CreateVariables(input, excitationWavelength, emissionWavelength);
@@ -118,7 +120,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
                 int colonIndex = qcRuleItem.XFactor.IndexOf(" SET]");
                 if (colonIndex == -1)
                 {
-                    errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorVariableNotCollectionOfReplicates, qcRuleItem.XFactor), RuleIndex = qcRule.Item1, Rule = qcRuleItem.GetQCRuleString() });
+                    errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorVariableNotCollectionOfReplicates, qcRuleItem.QCSubject.Translate(), qcRuleItem.XFactor), RuleIndex = qcRule.Item1, Rule = qcRuleItem.GetQCRuleString() });
                     return;
                 }
 
@@ -307,11 +309,11 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
             }
             else if (values.Count == 0)
             {
-                errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNoResult, formula), Formula = formula, RuleIndex = ruleIndex });
+                errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNoResult, StepName, formula), Formula = formula, RuleIndex = ruleIndex });
             }
             else
             {
-                errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaResultIsCollection, formula), Formula = formula, RuleIndex = ruleIndex });
+                errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaResultIsCollection, StepName, formula), Formula = formula, RuleIndex = ruleIndex });
             }
 
             return value;
@@ -328,7 +330,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
                 {
                     if (doubleOperand.ArraySize == 0)
                     {
-                        errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNoResult, formula), Formula = formula, RuleIndex = ruleIndex });
+                        errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNoResult, StepName, formula), Formula = formula, RuleIndex = ruleIndex });
                     }
                     else
                     {
@@ -338,7 +340,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
                 else
                 {
                     values.Add(double.NaN);
-                    errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNotANumber, formula), Formula = formula, RuleIndex = ruleIndex });
+                    errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorEvaluateFormulaNotANumber, StepName, formula), Formula = formula, RuleIndex = ruleIndex });
                 }
             }
             else

@@ -67,7 +67,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.CustomFormula.Calcul
             }
 
             var id = step.Id;
-            var result = _resultTree.TraverseTree(node => node.Step.Id == id ? node : null);
+            var result = _resultTree.TraverseTree(node => node.Step?.Id == id ? node : null);
 
             return result as ResultTreeNode;
         }
