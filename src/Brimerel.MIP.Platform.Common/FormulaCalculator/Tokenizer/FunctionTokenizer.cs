@@ -14,16 +14,12 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokenizer
             new Dictionary<string, OperatorType>(StringComparer.OrdinalIgnoreCase)
             {
                 { "AVG", OperatorType.Average },
-                { "AVERAGE", OperatorType.Average },
                 { "MEAN", OperatorType.Average },
                 { "SUM", OperatorType.Sum },
                 { "SD", OperatorType.StandardDeviation },
-                { "STDEV", OperatorType.StandardDeviation },
                 { "CV", OperatorType.CoefficientOfVariation },
                 { "MIN", OperatorType.Min },
                 { "MAX", OperatorType.Max },
-                { "MEDIAN", OperatorType.Median },
-                { "COUNT", OperatorType.Count },
                 { "ABS", OperatorType.Abs },
                 { "SQRT", OperatorType.Sqrt },
                 { "LOG", OperatorType.Log },

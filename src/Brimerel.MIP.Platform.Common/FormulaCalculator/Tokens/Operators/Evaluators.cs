@@ -61,8 +61,6 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
                 case OperatorType.CoefficientOfVariation:
                 case OperatorType.Min:
                 case OperatorType.Max:
-                case OperatorType.Median:
-                case OperatorType.Count:
                     return true;
                 default:
                     return false;
@@ -70,7 +68,7 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
         }
 
         /// <summary>
-        /// The evaluator of an aggregation. Empty input gives NaN (Sum gives 0, Count 0);
+        /// The evaluator of an aggregation. Empty input gives NaN (Sum gives 0);
         /// SD and CV need two values.
         /// </summary>
         public static Func<IList<double>, double> GetAggregationEvaluator(OperatorType operatorType)
@@ -78,21 +76,17 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
             switch (operatorType)
             {
                 case OperatorType.Average:
-                    return Average;
+                    return values => Statistics.Average(values.ToArray());
                 case OperatorType.Sum:
                     return values => values.Sum();
                 case OperatorType.StandardDeviation:
-                    return StandardDeviation;
+                    return values => Statistics.StandardDeviation(values.ToList());
                 case OperatorType.CoefficientOfVariation:
-                    return CoefficientOfVariation;
+                    return values => Statistics.RSD(values.ToList());
                 case OperatorType.Min:
                     return values => values.Count == 0 ? double.NaN : values.Min();
                 case OperatorType.Max:
                     return values => values.Count == 0 ? double.NaN : values.Max();
-                case OperatorType.Median:
-                    return Median;
-                case OperatorType.Count:
-                    return values => values.Count;
                 default:
                     throw new NotSupportedException($"No aggregation evaluator for {operatorType}");
             }
@@ -136,46 +130,6 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
                 default:
                     throw new NotSupportedException($"No function evaluator for {operatorType}");
             }
-        }
-
-        private static double Average(IList<double> values)
-        {
-            return values.Count == 0 ? double.NaN : values.Average();
-        }
-
-        private static double StandardDeviation(IList<double> values)
-        {
-            if (values.Count < 2)
-            {
-                return double.NaN;
-            }
-
-            var mean = values.Average();
-            var sumOfSquares = values.Sum(x => (x - mean) * (x - mean));
-            return Math.Sqrt(sumOfSquares / (values.Count - 1));
-        }
-
-        private static double CoefficientOfVariation(IList<double> values)
-        {
-            var mean = Average(values);
-            if (values.Count < 2 || mean == 0)
-            {
-                return double.NaN;
-            }
-
-            return 100 * StandardDeviation(values) / mean;
-        }
-
-        private static double Median(IList<double> values)
-        {
-            if (values.Count == 0)
-            {
-                return double.NaN;
-            }
-
-            var sorted = values.OrderBy(x => x).ToList();
-            var middle = sorted.Count / 2;
-            return sorted.Count % 2 == 1 ? sorted[middle] : (sorted[middle - 1] + sorted[middle]) / 2;
         }
     }
 }

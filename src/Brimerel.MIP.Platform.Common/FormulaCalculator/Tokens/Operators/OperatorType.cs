@@ -40,11 +40,11 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
         /// <summary><c>||</c></summary>
         Or,
 
-        /// <summary>AVG, AVERAGE, MEAN.</summary>
+        /// <summary>AVG, MEAN.</summary>
         Average,
         /// <summary>SUM.</summary>
         Sum,
-        /// <summary>SD, STDEV: sample standard deviation (n - 1).</summary>
+        /// <summary>SD: sample standard deviation (n - 1).</summary>
         StandardDeviation,
         /// <summary>CV: 100 * SD / mean, in percent.</summary>
         CoefficientOfVariation,
@@ -52,10 +52,6 @@ namespace Brimerel.MIP.Platform.Common.FormulaCalculator.Tokens.Operators
         Min,
         /// <summary>MAX.</summary>
         Max,
-        /// <summary>MEDIAN.</summary>
-        Median,
-        /// <summary>COUNT.</summary>
-        Count,
         /// <summary>ABS.</summary>
         Abs,
         /// <summary>SQRT.</summary>
