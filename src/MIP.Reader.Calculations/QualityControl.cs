@@ -46,6 +46,7 @@ namespace Brimerel.MIP.Reader.Calculations
             _emissionWavelength = step.EmissionWavelength;
             _qcItems = step.QCItems;
             _qcItemEvaluator.StepName = step.Name;
+            _r2Values.Clear();
             if (_qcItems.Any(q => q.QCSubject == QCSubject.RSquaredFactor))
             {
                 Func<ResultTreeNode, ICalculation> func = node =>

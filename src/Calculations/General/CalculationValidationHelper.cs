@@ -118,12 +118,12 @@ namespace Brimerel.MIP.Reader.Calculations.General
             }
             else
             {
-                if (sampleGroups.FirstOrDefault(x => sample.Groups.Any(y => y.Id == x.Id)) == null)
+                if (sample != null && sampleGroups.FirstOrDefault(x => sample.Groups.Any(y => y.Id == x.Id)) == null)
                 {
                     error = string.Format(Resources.Calculations.CalculationErrorInvalidSampleInGroups, sample.Name);
                     return false;
                 }
-                if (plateLayout.GetAllSamples(true).Any(x => x.Id == sample.Id) == false)
+                if (sample != null && plateLayout.GetAllSamples(true).Any(x => x.Id == sample.Id) == false)
                 {
                     error = string.Format(Resources.Calculations.CalculationErrorInvalidSample, sample.Name);
                     return false;

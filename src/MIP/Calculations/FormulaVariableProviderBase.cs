@@ -176,7 +176,7 @@ namespace Brimerel.MIP.Reader.Calculations
             UpdateResultFieldMap(variable);
             if (!string.IsNullOrEmpty(error))
             {
-                error = string.Format(Resources.Calculations.FormulaVariableError, variable.Name, error);
+                error = string.Format(Resources.Calculations.FormulaVariableError, variable.DataSourceStep?.Name, variable.Name);
             }
             return string.IsNullOrEmpty(error);
         }
