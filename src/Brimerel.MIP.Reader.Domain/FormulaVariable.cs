@@ -14,7 +14,7 @@ namespace Brimerel.MIP.Reader.Domain
         public Sample Sample { get; set; }
         public Replicate Replicate { get; set; }
         public Step DataSourceStep { get; set; }
-        public ResultField Field { get; set; }
+        public ResultField Field { get; set; } = ResultField.Value;
         public int? ExcitationWavelength { get; set; }
         public int? EmissionWavelength { get; set; }
 
