@@ -108,7 +108,7 @@ namespace Brimerel.MIP.Reader.Domain
 
     public class NormalizationStep : CalculationStep
     {
-        public bool? IsRatio { get; set; }
+        public bool? IsRatio { get; set; } = false;
         public Replicate B0 { get; set; }
         public bool? UseMaxValue { get; set; }
         public List<SampleGroup> SampleGroups { get; set; } = new List<SampleGroup>();
