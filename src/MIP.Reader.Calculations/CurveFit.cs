@@ -391,7 +391,7 @@ namespace Brimerel.MIP.Reader.Calculations
             // Check generic input: Y must be different than 0 if 1/y transf
             if (YAxisTransformation == ScaleType.Inverse && YValues.Contains(0))
             {
-                State.AddError(CurveFitError.ZeroValuedXValuesNotSupportedForLogLinFit);
+                State.AddError(CurveFitError.ReciprocalYZero);
             }
 
             State.IsInputValidated = true;

@@ -145,8 +145,9 @@ namespace Brimerel.MIP.Reader.Calculations
 
 						if (Extrapolate && double.IsInfinity(resultRow.FittedConcentration) == false)
 						{
-							if (resultRow.FittedConcentration < CurveFits[ fitGroup ].MinX
-								|| resultRow.FittedConcentration > CurveFits[ fitGroup ].MaxX)
+							var fittedX = XAxisTransformation == ScaleType.Logarithmic ? Math.Log10(resultRow.FittedConcentration) : resultRow.FittedConcentration;
+							if (fittedX < CurveFits[ fitGroup ].MinX
+								|| fittedX > CurveFits[ fitGroup ].MaxX)
 							{
 								resultRow.IsExtrapolated = true;
 							}

@@ -48,6 +48,7 @@ namespace Brimerel.MIP.Reader.Calculations
         {
             get
             {
+                _curveFitErrors.Clear();
                 foreach (var errorGroup in Errors.GroupBy(v => v.SampleGroup))
                 {
                     if (_curveFitErrors.Keys.Contains(errorGroup.Key))
@@ -536,7 +537,7 @@ namespace Brimerel.MIP.Reader.Calculations
             foreach (var groupID in standardSampleGroups.Keys)
             {
                 var standards = from r in standardSampleGroups[groupID]
-                                where r.Sample.SampleType == ps.SampleType.Standard && !r.Disabled && !r.Saturated && !double.IsNaN(r.Value.Value)
+                                where (r.Sample.SampleType == ps.SampleType.Standard || r.Sample.SampleType == ps.SampleType.Synthetic) && !r.Disabled && !r.Saturated && !double.IsNaN(r.Value.Value)
                                 select r;
 
                 if (standards.Any())
@@ -685,7 +686,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                     // if it's the first time we fit this standard curve, we need to fill the standard rows
                     var standardRows = from r in standardSampleGroups[groupID]
-                                       where r.Sample.SampleType == ps.SampleType.Standard
+                                       where r.Sample.SampleType == ps.SampleType.Standard || r.Sample.SampleType == ps.SampleType.Synthetic
                                        select r;
                     this.FillStandardRows(standardRows.ToList(), groupID);
                 }
