@@ -243,11 +243,13 @@ namespace Brimerel.MIP.Reader.Calculations
                     continue;
                 }
 
-                var specificBlankRow =
+                var specificBlankRows =
                     samples.Where(
                         r =>
                         r.Sample.Id == row.SpecificBlank.Id)
-                        .SingleOrDefault();
+                        .ToList();
+                var validBlankRows = specificBlankRows.Where(r => !(r.Disabled || r.Saturated || double.IsNaN(r.ParentValue) || double.IsInfinity(r.ParentValue))).ToList();
+                var specificBlankRow = validBlankRows.FirstOrDefault() ?? specificBlankRows.FirstOrDefault();
 
                 if (specificBlankRow == null)
                 {
@@ -271,10 +273,10 @@ namespace Brimerel.MIP.Reader.Calculations
                 {
                     row.Value = new ÜberValue
                     {
-                        Value = row.ParentValue - specificBlankRow.ParentValue,
+                        Value = row.ParentValue - validBlankRows.Average(r => r.ParentValue),
                         ResultValueType = ResultValueTypes.Concentration
                     };
-                    ((BlankSubtractionResultRow)row).BlankValue = specificBlankRow.ParentValue;
+                    ((BlankSubtractionResultRow)row).BlankValue = validBlankRows.Average(r => r.ParentValue);
                 }
             }
 
