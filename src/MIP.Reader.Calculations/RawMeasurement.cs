@@ -250,7 +250,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     double dilutionFactor = double.NaN;
                     if (result.Well.Replicate.Sample.SampleType == SampleType.Control ||
                         result.Well.Replicate.Sample.SampleType == SampleType.Unknown)
-                        dilutionFactor = (double)result.Well.Replicate.Sample.Dilution;
+                        dilutionFactor = result.Well.Replicate.Sample.Dilution ?? double.NaN;
                     resultRow.DilutionFactor = dilutionFactor;
                     double concentration = double.NaN;
                     if (result.Well.Replicate.Sample.SampleType == SampleType.Standard)
