@@ -135,7 +135,7 @@ namespace Brimerel.MIP.Reader.Calculations
             // Assign Dictionaries to DataTable
             var result = new DataTable("ResultData");
 
-            var orderedResultRows = resultRows.OrderBy(row => row.Sample.Name).ThenBy(row => row.ReplicateString).ToList();
+            var orderedResultRows = resultRows.OrderBy(row => row.Sample?.Name).ThenBy(row => row.ReplicateString).ToList();
 
             try
             {
@@ -236,7 +236,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                     dr["Group"] = groups;
                     dr["Disabled"] = res.Disabled;
-                    dr["SampleName"] = res.Sample.Name;
+                    dr["SampleName"] = res.Sample == null ? "-" : res.Sample.Name;
                     dr["Replicate"] = res.ReplicateString;
                     dr["Sp.Blank"] = res.SpecificBlank == null ? "-" : res.SpecificBlank.Name;
                     dr["Conc."] = res.Concentration;
