@@ -659,7 +659,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         if (calculated)
                         {
-                            for (int j = 1; j < kinetic_windows - 1; ++j)
+                            for (int j = 1; j < kinetic_windows; ++j)
                             {
                                 if (lastMetricsValues[i + j].Value.Value < baseValue + maxChange)
                                 {
