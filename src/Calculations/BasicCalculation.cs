@@ -301,11 +301,11 @@ namespace Brimerel.MIP.Reader.Calculations
                 try
                 {
                     rowsDataSourceADictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>, ResultRow>(DataSourceA.ResultData.ToDictionary(
-                        r => new Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>(r.Sample.Id, r.Plate.PlateNumber, r.Well.WellLocationX, r.Well.WellLocationY, r.WellPointX, r.WellPointY, r.Iteration, Tuple.Create(r.ExcitationWavelength, r.EmissionWavelength)),
+                        r => new Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>(Guid.Empty, r.Plate.PlateNumber, r.Well.WellLocationX, r.Well.WellLocationY, r.WellPointX, r.WellPointY, r.Iteration, Tuple.Create(r.ExcitationWavelength, r.EmissionWavelength)),
                         r => r));
 
                     rowsDataSourceBDictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>, ResultRow>(DataSourceB.ResultData.ToDictionary(
-                        r => new Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>(r.Sample.Id, r.Plate.PlateNumber, r.Well.WellLocationX, r.Well.WellLocationY, r.WellPointX, r.WellPointY, r.Iteration, Tuple.Create(r.ExcitationWavelength, r.EmissionWavelength)),
+                        r => new Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>(Guid.Empty, r.Plate.PlateNumber, r.Well.WellLocationX, r.Well.WellLocationY, r.WellPointX, r.WellPointY, r.Iteration, Tuple.Create(r.ExcitationWavelength, r.EmissionWavelength)),
                         r => r));
                 }
                 catch (Exception)
