@@ -139,6 +139,8 @@ namespace Brimerel.MIP.Reader.Calculations
                         case CalculationType.Range:
                             Item.SetResultDataType(ResultDataType.Double, false);
                             newRow.Value.Value = hasValues ? (values.Max() - values.Min()) : double.NaN;
+                            newRow.Saturated = false;
+                            newRow.Disabled = isDisabled;
                             if (hasValues)
                             {
                                 Item.ResultData.Add(newRow);

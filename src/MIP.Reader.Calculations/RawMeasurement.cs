@@ -254,7 +254,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     resultRow.DilutionFactor = dilutionFactor;
                     double concentration = double.NaN;
                     if (result.Well.Replicate.Sample.SampleType == SampleType.Standard)
-                        concentration = (double)result.Well.Replicate.Sample.Concentration;
+                        concentration = result.Well.Replicate.Sample.Concentration ?? double.NaN;
                     resultRow.Concentration = concentration;
                 }
                 // Columns that are unique for this calculation type

@@ -164,6 +164,35 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
         }
 
         [Fact]
+        public void AStandardWithoutConcentrationFailsOnlyTheFitOfItsGroup()
+        {
+            var bench = new Bench();
+            var second = bench.AddGroup("Group 2");
+            var missing = bench.AddSample("S?", SampleType.Standard, concentration: null);
+            var truth = new Dictionary<Sample, double>();
+            var unknowns = new List<Sample>();
+            foreach (var group in new[] { bench.Group, second })
+            {
+                foreach (var c in new double[] { 1, 2, 4 })
+                {
+                    truth[bench.AddSample("S" + c, SampleType.Standard, concentration: c, groups: group)] = c;
+                }
+
+                unknowns.Add(bench.AddSample("U" + group.Name, SampleType.Unknown, dilution: 1, groups: group));
+                truth[unknowns.Last()] = 3;
+            }
+
+            var raw = bench.Run(new RawMeasurement(Tuple.Create(0, 0)) { Results = bench.Results(w => w.GetFirstSample() == missing ? 0.5 : 0.1 + 0.25 * truth[w.GetFirstSample()], 450) }, MeasurementTests.Filters(450));
+            var curve = bench.Run(new StandardCurve(), new StandardCurveStep { FitType = CurveFitTypes.Linear, SampleGroups = { bench.Group, second } }, raw);
+
+            var error = Assert.Single(curve.Errors);
+            Assert.Equal(Text.CurveFitInvalidInputData, error.Message);
+            Assert.Equal(bench.Group.Id, error.SampleGroup);
+            Assert.All(Values(curve, unknowns[0]), v => Assert.True(double.IsNaN(v)));
+            Assert.All(Values(curve, unknowns[1]), v => Assert.Equal(3, v, 9));
+        }
+
+        [Fact]
         public void AFitRejectsInputItCannotTransform()
         {
             Func<double[], double[], ScaleType, ScaleType, CurveFitError[]> check = (x, y, tx, ty) =>

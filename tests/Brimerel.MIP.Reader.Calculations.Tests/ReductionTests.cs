@@ -20,7 +20,8 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
         [InlineData(CalculationType.MinimumReduction, "1 10")]
         [InlineData(CalculationType.MaximumReduction, "9 90")]
         [InlineData(CalculationType.Range, "8 80")]
-        public void MultipointReductionCondensesTheValidPointsOfEachWell(CalculationType type, string expected)
+        [InlineData(CalculationType.Range, "48 480", 0)]
+        public void MultipointReductionCondensesTheValidPointsOfEachWell(CalculationType type, string expected, int saturated = 5)
         {
             var bench = new Bench();
             bench.AddSample("U", SampleType.Unknown, 2, dilution: 1);
@@ -29,7 +30,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
                 r.WellPointX = p % 3;
                 r.WellPointY = p / 3;
                 r.Disabled = p == 4;
-                r.Saturation = p == 5;
+                r.Saturation = p == saturated;
                 return r;
             })).ToList();
             var step = Filters(450);
@@ -40,6 +41,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
 
             Assert.Empty(reduced.Errors);
             Assert.Equal(expected, Values(bench, reduced));
+            Assert.All(reduced.Item.ResultData, r => Assert.False(r.Saturated));
             Assert.All(reduced.Item.ResultData, r => Assert.Equal(450, r.ExcitationWavelength));
             Assert.False(reduced.Item.IsMultipoint);
         }
