@@ -43,6 +43,12 @@ namespace Brimerel.MIP.Platform.Domain
         {
             var dispense = GetLoopDispenseStep(measurementStepId);
             var before = StepsBefore(measurementStepId).ToList();
+            if (!before.Contains(dispense))
+            {
+                // the measurement comes before the dispense in the loop: its PLC measurements lie around the dispense
+                before = Steps;
+            }
+
             var dispenseIndex = before.IndexOf(dispense);
             return Tuple.Create(
                 before.Take(dispenseIndex).OfType<PLCMeasurementStep>().LastOrDefault(),

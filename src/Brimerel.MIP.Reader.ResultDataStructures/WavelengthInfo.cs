@@ -42,6 +42,7 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         public WavelengthInfo(List<int> wavelengths, WavelengthType type)
         {
             _pairs = wavelengths.Select(w => type == WavelengthType.Emission ? new WavelengthPair(0, w) : new WavelengthPair(w, 0)).ToList();
+            HasWavelengthPairs = true;
             SetFormat(type);
         }
 

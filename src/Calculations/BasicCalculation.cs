@@ -180,11 +180,11 @@ namespace Brimerel.MIP.Reader.Calculations
             {
                 if (DataSourceB.ResultDataType.HasFlag(ResultDataType.Well))
                 {
-                    rowsDataSourceADictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow>(rowsDataSourceA.ToDictionary(
+                    rowsDataSourceADictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow>(rowsDataSourceA.Where(r => r.Sample != null).ToDictionary(
                         r => Tuple.Create(r.Sample.Id, r.Plate.PlateNumber, -1, -1, isMultiPoint ? r.WellPointX : 0, isMultiPoint ? r.WellPointY : 0, isKinetic ? r.Iteration : 0),
                         r => r));
 
-                    rowsDataSourceBDictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow>(rowsDataSourceB.ToDictionary(
+                    rowsDataSourceBDictionary = new SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow>(rowsDataSourceB.Where(r => r.Sample != null).ToDictionary(
                         r => Tuple.Create(r.Sample.Id, r.Plate.PlateNumber, -1, -1, isMultiPoint ? r.WellPointX : 0, isMultiPoint ? r.WellPointY : 0, isKinetic ? r.Iteration : 0),
                         r => r));
                 }

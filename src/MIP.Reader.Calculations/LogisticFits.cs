@@ -387,8 +387,6 @@ namespace Brimerel.MIP.Reader.Calculations
                 return false;
             }
 
-            State.HasMultipleRoots = CheckForMultipleRoots();
-
             var coeffA = default(double);
             var coeffD = default(double);
             var crossingCoord = default(double);
@@ -410,6 +408,12 @@ namespace Brimerel.MIP.Reader.Calculations
             {
                 State.AddError(CurveFitError.UnHandledError);
                 State.IsFitOK = false;
+                return false;
+            }
+
+            State.HasMultipleRoots = CheckForMultipleRoots();
+            if (State.HasMultipleRoots)
+            {
                 return false;
             }
 

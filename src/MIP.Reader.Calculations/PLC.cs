@@ -89,7 +89,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                 bls.Calculate(resultRowsToUse, blankItem);
                 rowsToUse = blankItem.ResultData;
-                Item.SetResultDataType(ResultDataType.LuminescenceSignal);
+                Item.SetResultDataType(ResultDataType.BlankSubtraction);
             }
            foreach (var resultRow in rowsToUse)
             {

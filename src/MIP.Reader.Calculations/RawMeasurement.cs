@@ -104,10 +104,10 @@ namespace Brimerel.MIP.Reader.Calculations
                     return new WavelengthInfo();
                 }
 
-                if (lumi.Filters == null || lumi.Filters.Count == 0) return new WavelengthInfo(0, WavelengthType.Emission);
+                if ((lumi.Filters == null || lumi.Filters.Count == 0) && (lumi.Wavelengths == null || lumi.Wavelengths.Count == 0)) return new WavelengthInfo(0, WavelengthType.Emission);
 
-                if (lumi.Filters.Count == 1) return new WavelengthInfo(lumi.Filters.Single().Wavelength, WavelengthType.Emission);
-                if (lumi.Filters.Count > 1) return new WavelengthInfo(lumi.Filters.Select(w => w.Wavelength).ToList(), WavelengthType.Emission);
+                if (lumi.Filters?.Count == 1) return new WavelengthInfo(lumi.Filters.Single().Wavelength, WavelengthType.Emission);
+                if (lumi.Filters?.Count > 1) return new WavelengthInfo(lumi.Filters.Select(w => w.Wavelength).ToList(), WavelengthType.Emission);
                 
                 if (lumi.Wavelengths.Count == 1) return new WavelengthInfo(lumi.Wavelengths.Single().Wavelength, WavelengthType.Emission);
                 if (lumi.Wavelengths.Count > 1) return new WavelengthInfo(lumi.Wavelengths.Select(w => w.Wavelength).ToList(), WavelengthType.Emission);

@@ -79,6 +79,13 @@ namespace Brimerel.MIP.Reader.Calculations
 					// All points of one concentration must share a name, or else this is not a valid curve
 					if (!concentration.All(c => c.Name == concentration.First().Name))
 					{
+						Errors.Add(new ValidationError
+						{
+							Category = ValidationErrorCategory.Calculation,
+							Severity = Severity.Error,
+							Message = Resources.Calculations.CurveFitInvalidInputData,
+							StepId = Step.Id
+						});
 						return false;
 					}
 

@@ -135,6 +135,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
         [InlineData("log of zero signal", nameof(Text.CurveFitLogarithmicYNegative))]
         [InlineData("low R²", nameof(Text.CurveFitLowR2))]
         [InlineData("multiple roots", nameof(Text.CurveFitMultipleRoots))]
+        [InlineData("flat five-parameter curve", nameof(Text.CurveFitMultipleRoots))]
         [InlineData("negative concentration", nameof(Text.CurveFitInvalidInputData))]
         [InlineData("lower limit above upper", nameof(Text.CurveFitCustomLogisticLimitsImpossible))]
         public void AFitThatCannotBeUsedGivesItsMessageAndNoConcentrations(string problem, string message)
@@ -150,6 +151,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
                 case "log of zero signal": signal = c => c - 1; step.YAxisTransformation = ScaleType.Log; break;
                 case "low R²": standards = new double[] { 1, 2, 3, 4, 5 }; signal = c => c % 2; break;
                 case "multiple roots": standards = new double[] { 1, 2, 3, 4, 5, 6 }; signal = c => (c - 4) * (c - 4); step.FitType = CurveFitTypes.PolynomialQuadratic; break;
+                case "flat five-parameter curve": standards = new double[] { 1, 2, 4, 8 }; signal = c => 1; step.FitType = CurveFitTypes.FiveParameterLogistic; break;
                 case "negative concentration": standards = new double[] { -1, 2, 4, 8 }; step.FitType = CurveFitTypes.FourParameterLogistic; break;
                 default: step.FitType = CurveFitTypes.CustomLogisticWithLimits; step.HasFixedLowerLimit = step.HasFixedUpperLimit = true; step.FixedLowerLimitValue = 3; step.FixedUpperLimitValue = 2; break;
             }
@@ -159,6 +161,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
             var error = Assert.Single(run.Curve.Errors, e => e.Message == Text.ResourceManager.GetString(message));
             Assert.Equal(problem.StartsWith("lower") ? Guid.Empty : run.Bench.Group.Id, error.SampleGroup);
             Assert.All(Values(run.Curve, run.Unknowns[3]), v => Assert.True(double.IsNaN(v)));
+            Assert.Equal(problem == "low R²" || problem == "multiple roots", run.Curve.GraphData.ContainsKey(run.Bench.Group.Id));
             Assert.Equal(run.Curve.Errors.Count, run.Curve.CurveFitErrors.Sum(g => g.Value.Count));
             Assert.Equal(run.Curve.Errors.Count, run.Curve.CurveFitErrors.Sum(g => g.Value.Count));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
+using Brimerel.MIP.Reader.Calculations.General;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Xunit;
@@ -164,6 +165,11 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
                 Assert.Equal("Variables", cf.Errors.Single().Property);
                 Assert.Empty(cf.Item.ResultData);
             }
+
+            var formula = Formula("A", new[] { _b.Group }, Var("A", m));
+            Assert.True(new FormulaVariableValidator(FormulaValidationFlags.Wavelengths).Validate(formula, new[] { Var("A", multi, ex: 450) }, _b.Tree, new List<SampleGroup> { _b.Group }, _b.Layout, out _));
+            Assert.False(new FormulaVariableValidator(FormulaValidationFlags.Field).Validate(formula, new[] { Var("A", null) }, _b.Tree, new List<SampleGroup> { _b.Group }, _b.Layout, out var errors));
+            Assert.Equal(Res.CustomFormulaNoSourceStep, errors.Single().Message);
         }
 
         [Fact]

@@ -116,6 +116,7 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
             Assert.Empty(pairs(lumi));
             Assert.Equal(MeasurementSuperTechnologyType.Luminometric, lumi.Item.TechnologyType);
             Assert.Equal(new[] { (0, 560) }, pairs(run(new LuminometricMeasurementStep { Filters = { new Filter { Wavelength = 560 } } }, results2(0, 560, 0))));
+            Assert.Equal(new[] { (0, 560), (0, 620) }, pairs(run(new LuminometricMeasurementStep { Wavelengths = { new Filter { Wavelength = 560 }, new Filter { Wavelength = 620 } } }, results2(0, 560, 0))));
 
             var kinetic = run(Kinetic(Filters(450)), results2(450, 0, 0).Concat(results2(450, 0, 1)).ToList());
             Assert.True(kinetic.Item.IsKinetic && !kinetic.Item.IsMultipoint);

@@ -60,6 +60,33 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
             Assert.All(rows, r => Assert.True(double.IsNaN(r.CorrectedAbs) && double.IsNaN(r.CalculatedConcentration) && double.IsNaN(r.Value.Value)));
         }
 
+        [Fact]
+        public void InASingleDispenseLoopTheCorrectionFactorChangesAfterTheDispense()
+        {
+            var bench = new Bench();
+            bench.AddSample("Blank", SampleType.Blank, 1);
+            bench.AddSample("S1", SampleType.Unknown, 1, dilution: 1);
+            Func<double, List<Result>> path = a975 => bench.Results(w => 0.04, 900).Concat(bench.Results(w => a975, 975)).ToList();
+            bench.Run(new RawMeasurement(Tuple.Create(0, 0)) { Results = path(0.22) }, new PLCMeasurementStep());
+            var loop = new KineticLoopStep();
+            bench.Protocol.Steps.Add(loop);
+            var results = Enumerable.Range(0, 3).SelectMany(i => bench.Results(w => w.GetFirstSample().Name == "S1" ? 0.55 : 0.05, 260, 0, i)).ToList();
+            var raw = bench.Run(new RawMeasurement(Tuple.Create(0, 0)) { Results = results }, new PhotometricFilterMeasurementStep { Parent = loop, Filters = { new Filter { Wavelength = 260 } } });
+            var dispense = new DispenseStep { Parent = loop, Iteration = 2 };
+            bench.Protocol.Steps.Add(dispense);
+            bench.Run(new RawMeasurement(Tuple.Create(0, 0)) { Results = path(0.40) }, new PLCMeasurementStep());
+            var plc = bench.Run(new PLC(), new PathlengthCorrectionStep { SelectedWavelength = 260, KFactor = 0.18 }, raw);
+            Func<string> corrected = () => string.Join(" ", plc.Item.ResultData.Cast<PLCResultRow>().Where(r => r.Sample.Name == "S1").OrderBy(r => r.Iteration).Select(r => Math.Round(r.CorrectedAbs, 12)));
+
+            Assert.Equal("0.5 0.25 0.25", corrected());
+            Assert.False(plc.Item.ResultDataType.HasFlag(ResultDataType.LuminescenceSignal));
+
+            bench.Protocol.Steps.Remove(dispense);
+            plc.RetrieveStepParameters(bench.Tree);
+            plc.Calculate();
+            Assert.Equal("0.5 0.5 0.5", corrected());
+        }
+
         /// <summary>
         /// Blank, S1 and S2 (two replicates, wells x = 0..5) at 260 nm (0.05, 0.55, 1.05, replicate 2 + 0.01) and 280 nm;
         /// on a microplate a PLC measurement before it gives A975 - A900 = 0.18 in even and 0.36 in odd columns

@@ -216,6 +216,16 @@ namespace Brimerel.MIP.Reader.Calculations.Tests
             Assert.Empty(ratio.Errors);
             Assert.Equal("0:0.5 0:0.75 0:2 0:NaN", Values(bench, ratio, Ex));
             Assert.Equal((0, 0), (ratio.Item.WavelengthInfo.GetDefaultSingleWavelengthPair().Ex, ratio.Item.WavelengthInfo.GetDefaultSingleWavelengthPair().Em));
+
+            var perSample = new Bench();
+            perSample.AddSample("U", SampleType.Unknown, 1, dilution: 1);
+            perSample.AddSample("S", SampleType.Standard, 1, 1);
+            perSample.NextWell();
+            var sampleA = Raw(perSample, Filters(450), Results(perSample, 450, 0, 0, 1, 6, 4));
+            var sampleB = Raw(perSample, Filters(620), Results(perSample, 620, 0, 0, 2, 3, 0));
+            sampleA.Item.ResultDataType |= ResultDataType.Well;
+            sampleB.Item.ResultDataType |= ResultDataType.Well;
+            Assert.Equal("0:0.5 0:2", Values(perSample, perSample.Run(new BasicCalculation(), Basic(CalculationType.Ratio, sampleA.Step, sampleB.Step, exA: 450, exB: 620), sampleA), Ex));
         }
 
         [Fact]

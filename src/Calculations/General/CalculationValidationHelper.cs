@@ -23,6 +23,7 @@ namespace Brimerel.MIP.Reader.Calculations.General
         public static bool ValidateVariablesSampleAndReplicate(FormulaStep step, PlateLayout plateLayout, List<ValidationError> errors)
         {          
             string error = null;           
+            var errorCount = errors.Count;
             for (int index = 0; index < step.Variables.Count; index++)
             {
                 if (ValidateSampleAndReplicate(step.Variables[index], step.SampleGroups, plateLayout, out error) == false)
@@ -39,7 +40,7 @@ namespace Brimerel.MIP.Reader.Calculations.General
                     errors.Add(validationError);
                 }
             }
-            return errors.Count == 0;
+            return errors.Count == errorCount;
         }
 
         /// <summary>

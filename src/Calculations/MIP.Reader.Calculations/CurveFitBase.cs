@@ -835,7 +835,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 {
                     xIndex++;
                     m = 0;
-                    delta = x[xIndex] - x[xIndex - 1];
+                    delta = xIndex < x.Length ? x[xIndex] - x[xIndex - 1] : 0;
                 }
                 if (m >= steps)
                 {

@@ -217,6 +217,16 @@ namespace Brimerel.MIP.Reader.Calculations.General
                 return true;
             }
 
+            if (variable.DataSourceStep == null)
+            {
+                errors.Add(new VariableError
+                {
+                    CollectionIndex = index,
+                    Message = string.Format(Resources.Calculations.CustomFormulaNoSourceStep, variable.Name)
+                });
+                return false;
+            }
+
             var fieldExists = variable.DataSourceStep.ResultFields.Contains(variable.Field);
             if (!fieldExists)
             {
@@ -236,7 +246,7 @@ namespace Brimerel.MIP.Reader.Calculations.General
         private bool ValidateWavelengths(FormulaVariable variable, int index, ResultItem resultItem,
             List<VariableError> errors)
         {
-            if (!HasFlag(FormulaValidationFlags.Wavelengths))
+            if (!HasFlag(FormulaValidationFlags.Wavelengths) || resultItem == null)
             {
                 return true;
             }

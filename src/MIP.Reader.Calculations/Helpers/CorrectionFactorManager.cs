@@ -27,6 +27,7 @@ namespace Brimerel.MIP.Reader.Calculations
         {
             _before = new CorrectionFactorTables();
             _after = new CorrectionFactorTables();
+            _dispenseIterationInstrument = 0;
             _after.InsertPLCMeasurementResults(afterRows, fK);
             if (beforeRows != null)
             {

@@ -788,7 +788,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
        private double SolveKParam(IEnumerable<ResultRow> rows)
         {
-            int N = rows.Count();
+            int N = rows.Count(r => !double.IsNaN(r.MeasurementTime) && !double.IsNaN(r.Value.Value));
             if (N < 2)
             {
                 return double.NaN;
