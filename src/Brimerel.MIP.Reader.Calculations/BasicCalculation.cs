@@ -32,7 +32,7 @@ namespace Brimerel.MIP.Reader.Calculations
             EmissionWavelengthA = step.EmissionWavelengthA.Value;
             ExcitationWavelengthB = step.ExcitationWavelengthB.Value;
             EmissionWavelengthB = step.EmissionWavelengthB.Value;
-            Func<ResultTreeNode, ResultItem> dataSouceAPredicate = (node) =>
+            Func<ResultTreeNode, ResultItem> findDataSourceA = (node) =>
             {
                 if (node.Step != null && node.Step.Id == step.DataSourceA.Id)
                 {
@@ -41,7 +41,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                 return null;
             };
-            DataSourceA = step.DataSourceA != null ? tree.TraverseTree(dataSouceAPredicate) as ResultItem : null;
+            DataSourceA = step.DataSourceA != null ? tree.TraverseTree(findDataSourceA) : null;
             if (DataSourceA != null)
             {
                 Item.WavelengthInfo = DataSourceA.WavelengthInfo;
@@ -56,8 +56,8 @@ namespace Brimerel.MIP.Reader.Calculations
 
             if (CalculationType == CalculationType.Difference || CalculationType == CalculationType.Ratio)
             {
-                Func<ResultTreeNode, ResultItem> dataSouceBPredicate = node => (node.Step != null && node.Step.Id == step.DataSourceB.Id) ? node.Calculation.Item : null;
-                DataSourceB = step.DataSourceB != null ? tree.TraverseTree(dataSouceBPredicate) as ResultItem : null;
+                Func<ResultTreeNode, ResultItem> findDataSourceB = node => (node.Step != null && node.Step.Id == step.DataSourceB.Id) ? node.Calculation.Item : null;
+                DataSourceB = step.DataSourceB != null ? tree.TraverseTree(findDataSourceB) : null;
 
                 if (DataSourceA == null || DataSourceB == null)
                 {
@@ -174,7 +174,7 @@ namespace Brimerel.MIP.Reader.Calculations
             SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow> rowsDataSourceADictionary = null;
             SortedDictionary<Tuple<Guid, int, int, int, int, int, int>, ResultRow> rowsDataSourceBDictionary = null;
 
-            var crushed = false;
+            var invalidSourceData = false;
 
             if (DataSourceA.ResultDataType.HasFlag(ResultDataType.Well))
             {
@@ -190,7 +190,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 else
                 {
-                    crushed = true;
+                    invalidSourceData = true;
                 }
             }
             else
@@ -207,11 +207,11 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 catch (Exception)
                 {
-                    crushed = true;
+                    invalidSourceData = true;
                 }
             }
 
-            if (!crushed)
+            if (!invalidSourceData)
             {
                 foreach (var kvpA in rowsDataSourceADictionary)
                 {
@@ -219,7 +219,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     rowsDataSourceBDictionary.TryGetValue(kvpA.Key, out var rb);
                     if(rb == null)
                     {
-                        crushed = true;
+                        invalidSourceData = true;
                         break;
                     }
 
@@ -256,7 +256,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
             }
 
-            if (crushed)
+            if (invalidSourceData)
             {
                 Errors.Add(
                     new ValidationError
@@ -277,7 +277,7 @@ namespace Brimerel.MIP.Reader.Calculations
             SortedDictionary<Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>, ResultRow> rowsDataSourceADictionary = null;
             SortedDictionary<Tuple<Guid, int, int, int, int, int, int, Tuple<int, int>>, ResultRow> rowsDataSourceBDictionary = null;
 
-            var crushed = false;
+            var invalidSourceData = false;
 
             if (DataSourceA.ResultDataType.HasFlag(ResultDataType.Well))
             {
@@ -293,7 +293,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 else
                 {
-                    crushed = true;
+                    invalidSourceData = true;
                 }
             }
             else
@@ -310,11 +310,11 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 catch (Exception)
                 {
-                    crushed = true;
+                    invalidSourceData = true;
                 }
             }
 
-            if (!crushed)
+            if (!invalidSourceData)
             {
                 foreach (var kvpA in rowsDataSourceADictionary)
                 {
@@ -322,7 +322,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     rowsDataSourceBDictionary.TryGetValue(kvpA.Key, out var rb);
                     if (rb == null)
                     {
-                        crushed = true;
+                        invalidSourceData = true;
                         break;
                     }
 
@@ -355,7 +355,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
             }
 
-            if (crushed)
+            if (invalidSourceData)
             {
                 Errors.Add(
                     new ValidationError

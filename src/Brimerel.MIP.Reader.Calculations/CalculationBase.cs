@@ -164,10 +164,10 @@ namespace Brimerel.MIP.Reader.Calculations
                 sb.ColumnName = "Sp.Blank";
                 result.Columns.Add(sb);
 
-                var mr = new DataColumn();
-                mr.DataType = Type.GetType("System.String");
-                mr.ColumnName = "SampleType";
-                result.Columns.Add(mr);
+                var st = new DataColumn();
+                st.DataType = Type.GetType("System.String");
+                st.ColumnName = "SampleType";
+                result.Columns.Add(st);
 
                 var sg = new DataColumn();
                 sg.DataType = Type.GetType("System.String"); 

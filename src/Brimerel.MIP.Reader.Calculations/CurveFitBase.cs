@@ -351,8 +351,7 @@ namespace Brimerel.MIP.Reader.Calculations
         public override System.Data.DataTable DebugResultData(ResultItem item)
         {
             DataTable t = base.DebugResultData(item);
-            List<ResultRow> ret = new List<ResultRow>();
-            ret = item.ResultData.OrderBy(row => row.Sample.Name).ToList();
+            var orderedRows = item.ResultData.OrderBy(row => row.Sample.Name).ToList();
 
             try
             {
@@ -379,7 +378,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                 t.Clear();
                 
-                foreach (ResultRow row in ret)
+                foreach (ResultRow row in orderedRows)
                 {
                     DataRow newRow = t.NewRow();
                     newRow["Plate"] = row.Plate;
@@ -555,10 +554,10 @@ namespace Brimerel.MIP.Reader.Calculations
                         extrapolationData = (from r in standardSampleGroups[groupID] where (r.Sample.SampleType == ps.SampleType.Unknown || r.Sample.SampleType == ps.SampleType.SampleBlank) && !r.Disabled select r.Value.Value).OrderBy(r => r).Select(r => r).ToArray();
                     }
                     int count = 0;
-                    foreach (var row in groupedStandards)
+                    foreach (var concentrationGroup in groupedStandards)
                     {
-                        double value = row.Average(r => r.Value.Value);
-                        concentrations[count] = row.First().Concentration;
+                        double value = concentrationGroup.Average(r => r.Value.Value);
+                        concentrations[count] = concentrationGroup.First().Concentration;
                         averageValues[count] = value;
                         count++;
                     }
@@ -585,9 +584,9 @@ namespace Brimerel.MIP.Reader.Calculations
                             calcFit = new LinearSplineFit(concentrations, averageValues);
                             break;
                         case rd.CurveFitTypes.CustomLogistic:
-                            var minX = averageValues == null || averageValues.Length == 0 ? double.NaN : averageValues.Min();
-                            var maxX = averageValues == null || averageValues.Length == 0 ? double.NaN : averageValues.Max();
-                            calcFit = new CustomLogisticFit(concentrations, averageValues, minX, maxX);
+                            var lowerAsymptote = averageValues == null || averageValues.Length == 0 ? double.NaN : averageValues.Min();
+                            var upperAsymptote = averageValues == null || averageValues.Length == 0 ? double.NaN : averageValues.Max();
+                            calcFit = new CustomLogisticFit(concentrations, averageValues, lowerAsymptote, upperAsymptote);
                             break;
                         case rd.CurveFitTypes.FourParameterLogistic:
                             calcFit = new FourParameterLogisticFit(concentrations, averageValues);
@@ -771,10 +770,10 @@ namespace Brimerel.MIP.Reader.Calculations
                     }
                 }
 
-                bool downrange = fit.Coefficients[1] > 0;
+                bool isIncreasing = fit.Coefficients[1] > 0;
 
-                double minX = downrange ? fit.GetXGivenY(min, true) : fit.GetXGivenY(max, true);
-                double maxX = downrange ? fit.GetXGivenY(max, true) : fit.GetXGivenY(min, true);
+                double minX = isIncreasing ? fit.GetXGivenY(min, true) : fit.GetXGivenY(max, true);
+                double maxX = isIncreasing ? fit.GetXGivenY(max, true) : fit.GetXGivenY(min, true);
 
                 if (minX < x.Min())
                 {
