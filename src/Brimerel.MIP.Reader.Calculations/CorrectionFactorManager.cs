@@ -13,14 +13,13 @@ namespace Brimerel.MIP.Reader.Calculations
 
         public double GetCorrectionFactor(Guid plateId, int x, int y, int iteration = 0)
         {
-            CorrectionFactorTables t = _after;
+            CorrectionFactorTables tables = _after;
             if (iteration < _dispenseIterationInstrument)
             {
-                t = _before;
+                tables = _before;
             }
 
-            var value = GetCorrectionFactor(t, plateId, x, y);
-            return value;
+            return GetCorrectionFactor(tables, plateId, x, y);
         }
 
         public void InsertPLCMeasurements(IEnumerable<ResultRow> afterRows, double fK, IEnumerable<ResultRow> beforeRows = null, int dispenseStepIteration = 0)

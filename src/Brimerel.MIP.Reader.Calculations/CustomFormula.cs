@@ -59,7 +59,7 @@ namespace Brimerel.MIP.Reader.Calculations
         /// <returns></returns>
         public override bool Calculate()
         {
-            ResetResulItem();
+            ResetResultItem();
             if (!Validate())
             {
                 return false;
@@ -87,7 +87,7 @@ namespace Brimerel.MIP.Reader.Calculations
             return false;
         }
 
-        private void ResetResulItem()
+        private void ResetResultItem()
         {
             Errors.Clear();
             Item.ResultData.Clear();

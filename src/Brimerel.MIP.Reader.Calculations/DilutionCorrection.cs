@@ -20,7 +20,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
         public override bool Calculate(List<ResultRow> sourceRows, ResultItem targetItem)
         {
-            ResetResulItem();
+            ResetResultItem();
             if (ParentItem.ResultDataType.HasFlag(ResultDataType.GeneralData) || ParentItem.ResultDataType.HasFlag(ResultDataType.SampleGroup))
             {
                 Errors.Add(new ValidationError
@@ -97,15 +97,15 @@ namespace Brimerel.MIP.Reader.Calculations
 
             if (row.DilutionFactor <= 0 || double.IsNaN(row.DilutionFactor))
             {
-                string replicateName = string.IsNullOrWhiteSpace(row.Sample.Name) ? "N/A" : row.Sample.Name;
+                string sampleName = string.IsNullOrWhiteSpace(row.Sample.Name) ? "N/A" : row.Sample.Name;
 
-                this.AddError(string.Format(Resources.Calculations.DilutionCorrectionInvalidDilutionFactor, replicateName), "Id");
+                this.AddError(string.Format(Resources.Calculations.DilutionCorrectionInvalidDilutionFactor, sampleName), "Id");
             }
 
             return Errors.Count == 0;
         }
 
-        private void ResetResulItem()
+        private void ResetResultItem()
         {
             Errors.Clear();
             Item.ResultData.Clear();

@@ -80,13 +80,13 @@ namespace Brimerel.MIP.Reader.Calculations
 
         private bool PerformWithMaximum()
         {
-            var orderedRows = ParentItem.ResultData.GroupBy(row => Tuple.Create(ParentItem.IsSpectral || ParentItem.WavelengthInfo.IsMultiWavelength ? row.EmissionWavelength : 0, ParentItem.IsSpectral || ParentItem.WavelengthInfo.IsMultiWavelength ? row.ExcitationWavelength : 0));
-            if (orderedRows.Count() == 0 && ParentItem.ResultData.Count > 0)
+            var rowsByWavelength = ParentItem.ResultData.GroupBy(row => Tuple.Create(ParentItem.IsSpectral || ParentItem.WavelengthInfo.IsMultiWavelength ? row.EmissionWavelength : 0, ParentItem.IsSpectral || ParentItem.WavelengthInfo.IsMultiWavelength ? row.ExcitationWavelength : 0));
+            if (rowsByWavelength.Count() == 0 && ParentItem.ResultData.Count > 0)
             {
                 Errors.Add(new ValidationError() { Category = ValidationErrorCategory.Step, Severity = Severity.Error, Message = Resources.Calculations.GeneralMissingSourceData, Property = string.Empty, StepId = Step.Id });
                 return false;
             }
-            foreach (var byWavelength in orderedRows)
+            foreach (var byWavelength in rowsByWavelength)
             {
                 var grouping = byWavelength.ToList().GroupResultRowsBySampleGroup(TargetGroups);
                 var filteredRows = new List<ResultRow>();
@@ -96,25 +96,25 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 filteredRows = filteredRows.Distinct().ToList();
 
-                Dictionary<Guid, double> maps = new Dictionary<Guid, double>();
-                foreach (var byreplicate in filteredRows.GroupBy(r => r.Sample.Id))
+                Dictionary<Guid, double> maxAverageByGroupId = new Dictionary<Guid, double>();
+                foreach (var bySample in filteredRows.GroupBy(r => r.Sample.Id))
                 {
-                    double tempMax = Statistics.Average(byreplicate.Where(r => !r.Disabled && !r.Saturated && !(double.IsNaN(r.Value.Value) || double.IsInfinity(r.Value.Value))).Select(r => r.Value.Value).ToArray());
-                    foreach (var g in byreplicate.First().SampleGroups)
+                    double sampleAverage = Statistics.Average(bySample.Where(r => !r.Disabled && !r.Saturated && !(double.IsNaN(r.Value.Value) || double.IsInfinity(r.Value.Value))).Select(r => r.Value.Value).ToArray());
+                    foreach (var g in bySample.First().SampleGroups)
                     {
                         if (TargetGroups.Contains(g))
                         {
-                            if (maps.ContainsKey(g.Id))
+                            if (maxAverageByGroupId.ContainsKey(g.Id))
                             {
-                                var max = maps[g.Id];
-                                if (tempMax > max)
+                                var max = maxAverageByGroupId[g.Id];
+                                if (sampleAverage > max)
                                 {
-                                    maps[g.Id] = tempMax;
+                                    maxAverageByGroupId[g.Id] = sampleAverage;
                                 }
                             }
                             else
                             {
-                                maps.Add(g.Id, tempMax);
+                                maxAverageByGroupId.Add(g.Id, sampleAverage);
                             }
                         }
                     }
@@ -124,9 +124,9 @@ namespace Brimerel.MIP.Reader.Calculations
                     double max = double.NegativeInfinity;
                     foreach (var group in fr.SampleGroups)
                     {
-                        if (maps.ContainsKey(group.Id))
+                        if (maxAverageByGroupId.ContainsKey(group.Id))
                         {
-                            max = maps[group.Id] > max ? maps[group.Id] : max;
+                            max = maxAverageByGroupId[group.Id] > max ? maxAverageByGroupId[group.Id] : max;
                         }
                     }
 

@@ -32,7 +32,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
         private bool _isMicroDrop;
 
-        private CorrectionFactorManager _cm = new CorrectionFactorManager();
+        private CorrectionFactorManager _correctionFactorManager = new CorrectionFactorManager();
 
         #endregion Fields
 
@@ -83,11 +83,11 @@ namespace Brimerel.MIP.Reader.Calculations
             ResultItem blankItem = null;
           if (!(_isCuvette || _isMicroDrop))
             {
-                var bls = new BlankSubtraction();
+                var blankSubtraction = new BlankSubtraction();
                 blankItem = ParentItem.CloneWithoutResults();
                 blankItem.SetResultDataType(ResultDataType.StepCalculation);
 
-                bls.Calculate(resultRowsToUse, blankItem);
+                blankSubtraction.Calculate(resultRowsToUse, blankItem);
                 rowsToUse = blankItem.ResultData;
                 Item.SetResultDataType(ResultDataType.BlankSubtraction);
             }
@@ -117,7 +117,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         plcRow.BlankValue = blRow.BlankValue;
                         plcRow.BlankedAbs = blRow.Value.Value;
-                        plcRow.CorrectionFactor = _cm.GetCorrectionFactor(plcRow.Plate.Id, plcRow.Well.WellLocationX, plcRow.Well.WellLocationY, plcRow.Iteration);
+                        plcRow.CorrectionFactor = _correctionFactorManager.GetCorrectionFactor(plcRow.Plate.Id, plcRow.Well.WellLocationX, plcRow.Well.WellLocationY, plcRow.Iteration);
                         if (!double.IsNaN(plcRow.CorrectionFactor))
                         {
                             plcRow.CorrectedAbs = plcRow.CorrectionFactor * plcRow.BlankedAbs;
@@ -170,7 +170,7 @@ namespace Brimerel.MIP.Reader.Calculations
              IEnumerable<ResultRow> result = null;
             if (plcMeasurement != null)
             {
-                var calc = GetResultItem(tree, plcMeasurement.Id);
+                var calc = GetCalculation(tree, plcMeasurement.Id);
                 if (calc != null)
                 {
                     calc.Calculate();
@@ -180,7 +180,7 @@ namespace Brimerel.MIP.Reader.Calculations
             return result;
         }
 
-        private static ICalculation GetResultItem(ResultTree tree, Guid id)
+        private static ICalculation GetCalculation(ResultTree tree, Guid id)
         {
             Func<ResultTreeNode, ICalculation> func = node =>
                 {
@@ -190,7 +190,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     }
                     return node.Calculation;
                 };
-            return tree.TraverseTree(func) as ICalculation;
+            return tree.TraverseTree(func);
         }
 
         private void SetCorrectionFactors(ResultTree tree, double fK)
@@ -223,16 +223,16 @@ namespace Brimerel.MIP.Reader.Calculations
                 {
                     var plcs = this.Protocol.FindAssociatedPlcMeasurementSteps(photometricMeasurementStep.Id);
 
-                     var resultRows1 = GetPLCMeasurementRows(tree, plcs.Item1);
-                    var resultRows2 = GetPLCMeasurementRows(tree, plcs.Item2);                   
+                     var beforeDispenseRows = GetPLCMeasurementRows(tree, plcs.Item1);
+                    var afterDispenseRows = GetPLCMeasurementRows(tree, plcs.Item2);                   
                     var currentIteration = this.Protocol.GetDispenseIterationInSingleDispenseLoop(photometricMeasurementStep.Id);
-                    _cm.InsertPLCMeasurements(resultRows2, fK, resultRows1, currentIteration);
+                    _correctionFactorManager.InsertPLCMeasurements(afterDispenseRows, fK, beforeDispenseRows, currentIteration);
                 }
                 else
                 {
                     var plc = this.Protocol.FindAssociatedPlcMeasurementStep(photometricMeasurementStep.Id);
                       var resultRows = GetPLCMeasurementRows(tree, plc);
-                    _cm.InsertPLCMeasurements(resultRows, fK, null, 0);
+                    _correctionFactorManager.InsertPLCMeasurements(resultRows, fK, null, 0);
                 }
             }
         }

@@ -65,7 +65,6 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         string name = string.Empty;
 
-                        double rSquared;
                         if (calc.StandardRows.ContainsKey(key))
                         {
                             var rsOfStandard = calc.StandardRows[key].FirstOrDefault();
@@ -75,9 +74,7 @@ namespace Brimerel.MIP.Reader.Calculations
                             }
                         }
 
-                        rSquared = calc.CurveFits[key].RSquared;
-
-                        this._r2Values.Add(new R2Object { GroupName = name, R2Value = rSquared });
+                        this._r2Values.Add(new R2Object { GroupName = name, R2Value = calc.CurveFits[key].RSquared });
                     }
                 }
             }
@@ -86,7 +83,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
         public override bool Calculate()
         {
-            ResetResulItem();
+            ResetResultItem();
             if (ParentItem.IsKinetic || ParentItem.IsSpectral || ParentItem.IsMultipoint)
             {
                 Errors.Add(
@@ -170,7 +167,7 @@ namespace Brimerel.MIP.Reader.Calculations
             return message;
         }
 
-        private void ResetResulItem()
+        private void ResetResultItem()
         {
             Errors.Clear();
             Item.ResultData.Clear();

@@ -152,34 +152,34 @@ namespace Brimerel.MIP.Reader.Calculations
                 if (trfFilter.Filters.Count == 1)
                 {
                     var item = trfFilter.Filters.Single();
-                    int em = 334;  // Quenching Stop Solution
-                    int ex = GetFilterWavelength(item.EmissionFilter);
-                    return new WavelengthInfo(new WavelengthPair(em, ex));
+                    int ex = 334;  // Quenching Stop Solution
+                    int em = GetFilterWavelength(item.EmissionFilter);
+                    return new WavelengthInfo(new WavelengthPair(ex, em));
                 }
                 else
                 {
                     var wavelengths = new List<WavelengthPair>();
                     foreach (var item in trfFilter.Filters)
                     {
-                        int em = 334;  // Quenching Stop Solution
-                        int ex = GetFilterWavelength(item.EmissionFilter);
-                        wavelengths.Add(new WavelengthPair(em, ex));
+                        int ex = 334;  // Quenching Stop Solution
+                        int em = GetFilterWavelength(item.EmissionFilter);
+                        wavelengths.Add(new WavelengthPair(ex, em));
                     }
                     return new WavelengthInfo(wavelengths);
                 }
             }
-            if (Step is AlphaFilterMeasurementStep alpaFilter)
+            if (Step is AlphaFilterMeasurementStep alphaFilter)
             {
-                if (alpaFilter.Filters == null || alpaFilter.Filters.Count == 0)
+                if (alphaFilter.Filters == null || alphaFilter.Filters.Count == 0)
                     return new WavelengthInfo(new WavelengthPair(0, 0));
-                if (alpaFilter.Filters.Count == 1)
+                if (alphaFilter.Filters.Count == 1)
                 {
-                    return new WavelengthInfo(new WavelengthPair(680, alpaFilter.Filters.Single().Wavelength));
+                    return new WavelengthInfo(new WavelengthPair(680, alphaFilter.Filters.Single().Wavelength));
                 }
                 else
                 {
                     var wavelengths = new List<WavelengthPair>();
-                    foreach (var item in alpaFilter.Filters)
+                    foreach (var item in alphaFilter.Filters)
                     {
                         wavelengths.Add(new WavelengthPair(680, item.Wavelength));
                     }
@@ -193,18 +193,18 @@ namespace Brimerel.MIP.Reader.Calculations
                 if (fluoFilter.Filters.Count == 1)
                 {
                     var item = fluoFilter.Filters.Single();
-                    int em = item.ExcitationWavelength;
-                    int ex = item.EmissionWavelength;
-                    return new WavelengthInfo(new WavelengthPair(em, ex));
+                    int ex = item.ExcitationWavelength;
+                    int em = item.EmissionWavelength;
+                    return new WavelengthInfo(new WavelengthPair(ex, em));
                 }
                 else
                 {
                     var wavelengths = new List<WavelengthPair>();
                     foreach (var item in fluoFilter.Filters)
                     {
-                        int em = item.ExcitationWavelength;
-                        int ex = item.EmissionWavelength;
-                        wavelengths.Add(new WavelengthPair(em, ex));
+                        int ex = item.ExcitationWavelength;
+                        int em = item.EmissionWavelength;
+                        wavelengths.Add(new WavelengthPair(ex, em));
                     }
                     return new WavelengthInfo(wavelengths);
                 }
@@ -220,7 +220,7 @@ namespace Brimerel.MIP.Reader.Calculations
         private List<ResultRow> CreateResultRows()
         {
             var resultRows = new List<ResultRow>();
-            var plateById = PlateLayout.PlatesByWellId();
+            var plateByWellId = PlateLayout.PlatesByWellId();
             foreach (var result in Results)
             {
                 var resultRow = new ResultRow();
@@ -267,7 +267,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 resultRow.Disabled = result.Disabled;
                 resultRow.Saturated = result.Saturation;
                 resultRow.ParentValue = result.MeasurementValue;
-                resultRow.Plate = plateById[result.Well.Id];
+                resultRow.Plate = plateByWellId[result.Well.Id];
                 resultRow.Value = new ÜberValue
                 {
                     Value = result.MeasurementValue

@@ -117,14 +117,14 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
             string sampleName = string.Empty;
             if (qcRuleItem.QCSubject == QCSubject.ResultSample && !isScopeAllSamples)
             {
-                int colonIndex = qcRuleItem.XFactor.IndexOf(" SET]");
-                if (colonIndex == -1)
+                int setSuffixIndex = qcRuleItem.XFactor.IndexOf(" SET]");
+                if (setSuffixIndex == -1)
                 {
                     errors.Add(new QCItemError { Message = string.Format(Calculations.QCErrorVariableNotCollectionOfReplicates, qcRuleItem.QCSubject.Translate(), qcRuleItem.XFactor), RuleIndex = qcRule.Item1, Rule = qcRuleItem.GetQCRuleString() });
                     return;
                 }
 
-                sampleName = qcRuleItem.XFactor.Substring(1, colonIndex - 1);
+                sampleName = qcRuleItem.XFactor.Substring(1, setSuffixIndex - 1);
                 if (string.IsNullOrWhiteSpace(sampleName))
                 {
                     errors.Add(new QCItemError { Message = Calculations.QCErrorCouldNotParseSampleName, RuleIndex = qcRule.Item1, Rule = qcRuleItem.GetQCRuleString() });
@@ -248,32 +248,32 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
                 return;
             }
 
-            string item = orderedItems.First();
+            string firstItem = orderedItems.First();
             string comparisonText = string.Empty;
-            double previousItemValue = EvaluateFormula(item, errors, qcRule.Item1);
-            comparisonText = string.Format("{0} ({1})", item, previousItemValue);
+            double previousItemValue = EvaluateFormula(firstItem, errors, qcRule.Item1);
+            comparisonText = string.Format("{0} ({1})", firstItem, previousItemValue);
             if (itemCount == 1)
             {
-                AddResultRow(output, qcRule, true, previousItemValue, item, comparisonText);
+                AddResultRow(output, qcRule, true, previousItemValue, firstItem, comparisonText);
                 return;
             }
 
             bool firstItemAdded = false;
-            foreach (string item1 in orderedItems.Skip(1))
+            foreach (string nextItem in orderedItems.Skip(1))
             {
-                double item1Value = EvaluateFormula(item1, errors, qcRule.Item1);
-                bool passed = previousItemValue < item1Value;
+                double nextItemValue = EvaluateFormula(nextItem, errors, qcRule.Item1);
+                bool passed = previousItemValue < nextItemValue;
 
                 if (!firstItemAdded)
                 {
-                    AddResultRow(output, qcRule, passed, previousItemValue, item, comparisonText);
+                    AddResultRow(output, qcRule, passed, previousItemValue, firstItem, comparisonText);
                     firstItemAdded = true;
                 }
 
-                comparisonText += " < " + string.Format("{0} ({1})", item1, item1Value);
+                comparisonText += " < " + string.Format("{0} ({1})", nextItem, nextItemValue);
 
-                AddResultRow(output, qcRule, passed, item1Value, item1, comparisonText);
-                previousItemValue = item1Value;
+                AddResultRow(output, qcRule, passed, nextItemValue, nextItem, comparisonText);
+                previousItemValue = nextItemValue;
             }
         }
 
@@ -322,10 +322,10 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
         private List<double> CalculateFormula(string formula, List<QCItemError> errors, int ruleIndex)
         {
             List<double> values = new List<double>();
-            IOperand error = _calculator.Calculate(formula);
-            if (!error.HasError)
+            IOperand result = _calculator.Calculate(formula);
+            if (!result.HasError)
             {
-                DoubleOperand doubleOperand = error as DoubleOperand;
+                DoubleOperand doubleOperand = result as DoubleOperand;
                 if (doubleOperand != null)
                 {
                     if (doubleOperand.ArraySize == 0)
@@ -346,7 +346,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
             else
             {
                 values.Add(double.NaN);
-                errors.Add(new QCItemError { Message = Calculations.QCErrorCannotEvaluateValueFormula, OriginalError = error.Error, Formula = formula, RuleIndex = ruleIndex });
+                errors.Add(new QCItemError { Message = Calculations.QCErrorCannotEvaluateValueFormula, OriginalError = result.Error, Formula = formula, RuleIndex = ruleIndex });
             }
 
 
@@ -570,13 +570,13 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl
         {
             if (list.Count > 0)
             {
-                StringBuilder timeLine = new StringBuilder(string.Format("{0}", list[0]));
+                StringBuilder builder = new StringBuilder(string.Format("{0}", list[0]));
                 foreach (double value in list.Skip(1))
                 {
-                    timeLine.Append(string.Format(" {0}", value));
+                    builder.Append(string.Format(" {0}", value));
                 }
 
-                return timeLine.ToString();
+                return builder.ToString();
             }
 
             return string.Empty;

@@ -35,7 +35,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl.Calcu
             // IT IS VERY IMPORTANT THE ORDER OF TOKINZERS IN THIS LIST IS RESOLVED
             // ACCORDING TO THE BINDING ORDER OF OPERATORS, SO DONT CHNAGE THE LIST OF
             // TOKENIZERS OR YOU MAY END UP WITH WRONG FORMULA RESULTS.
-            var operators = new List<ITokenizer>()
+            var tokenizers = new List<ITokenizer>()
             {
                 new NumberTokenizer<DoubleOperand>(),
                 new UnaryOperatorTokenizer(),
@@ -48,7 +48,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl.Calcu
                 new FunctionTokenizer(),
                 FormulaVariableTokenizer
             };
-            return operators;
+            return tokenizers;
         }
     }
 }

@@ -144,22 +144,22 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.QualityControl.Calcu
                     && (!emissionWavelength.HasValue || row.EmissionWavelength == emissionWavelength.Value)
                     && (row.Plate != null && row.Plate.PlateTemplate != null))
                 {
-                    string sampleName = ReaderCommonHelpers.ToAllReplicatesVariableName(row.Sample.Name);
-                    if(_variableMap.Keys.Contains(sampleName))
+                    string sampleVariableName = ReaderCommonHelpers.ToAllReplicatesVariableName(row.Sample.Name);
+                    if(_variableMap.Keys.Contains(sampleVariableName))
                     {
-                        _variableData[sampleName].Add(row.Value.Value);
+                        _variableData[sampleVariableName].Add(row.Value.Value);
                     }
                     else
                     {
-                        _variableMap[sampleName] = new FormulaVariable()
+                        _variableMap[sampleVariableName] = new FormulaVariable()
                         {
                             Id = Guid.NewGuid(),
                             Sample = row.Sample,
-                            Name = sampleName,
+                            Name = sampleVariableName,
                             Replicate = null,
                         };
-                        _variableData[sampleName] = new List<double>() { row.Value.Value };
-                        _sampleVariables.Add(sampleName);
+                        _variableData[sampleVariableName] = new List<double>() { row.Value.Value };
+                        _sampleVariables.Add(sampleVariableName);
                     }
 
                     string replicateVariableName = GetReplicateVariableName(row);
