@@ -72,7 +72,7 @@ namespace Brimerel.MIP.Reader.Calculations
                     double averageResult = double.NaN, sdResult = double.NaN, cvResult = double.NaN;
                     
                     // for measurement time use the first in chronological order
-                    var tempRow = sampleGroup.Where(r => r.Disabled == false && r.Saturated == false && double.IsNaN(r.Value.Value) == false).OrderBy(r => r.MeasurementTime).FirstOrDefault();
+                    var earliestValidRow = sampleGroup.Where(r => r.Disabled == false && r.Saturated == false && double.IsNaN(r.Value.Value) == false).OrderBy(r => r.MeasurementTime).FirstOrDefault();
                     var dataPoints = sampleGroup.Where(r => r.Disabled == false && r.Saturated == false && double.IsNaN(r.Value.Value) == false).Select(r => r.Value.Value).ToList();
                     
                     if (dataPoints.Count > 0)
@@ -91,9 +91,9 @@ namespace Brimerel.MIP.Reader.Calculations
 
                     // first result row, equal for every sample
 #pragma warning disable SA1008 // Opening parenthesis must be spaced correctly
-                    var resultRow = tempRow != null ? ResultRow.Construct<ResultRow, AverageRowSDCVResultRow>(tempRow) : ResultRow.Construct<ResultRow, AverageRowSDCVResultRow>(sampleGroup.First());
+                    var resultRow = earliestValidRow != null ? ResultRow.Construct<ResultRow, AverageRowSDCVResultRow>(earliestValidRow) : ResultRow.Construct<ResultRow, AverageRowSDCVResultRow>(sampleGroup.First());
 #pragma warning restore SA1008 // Opening parenthesis must be spaced correctly
-                    resultRow.MeasurementTime = tempRow != null ? tempRow.MeasurementTime : double.NaN;
+                    resultRow.MeasurementTime = earliestValidRow != null ? earliestValidRow.MeasurementTime : double.NaN;
                     resultRow.Disabled = sampleGroup.All(r => r.Disabled);
                     resultRow.Saturated = sampleGroup.All(r => r.Saturated);
                     resultRow.AVG = averageResult;

@@ -1,10 +1,5 @@
 namespace Brimerel.MIP.Reader.Calculations
 {
-    using System.Collections.Generic;
-    using System.Linq;
-
-    using Brimerel.MIP.Platform.Domain;
-
     public partial class BlankSubtraction
     {
         /// <summary>
@@ -13,22 +8,6 @@ namespace Brimerel.MIP.Reader.Calculations
         private void CalculateFluoroPolarization()
         {
             // No step of this library produces polarization data (RawMeasurement sets IsPolarization to false), so there is nothing to subtract here.
-        }
-
-        /// <summary>
-        /// Compares lists of sample groups by the Ids they hold, in any order
-        /// </summary>
-        private class SampleGroupsComparer : IEqualityComparer<List<SampleGroup>>
-        {
-            public bool Equals(List<SampleGroup> x, List<SampleGroup> y)
-            {
-                return x.Select(g => g.Id).ToHashSet().SetEquals(y.Select(g => g.Id));
-            }
-
-            public int GetHashCode(List<SampleGroup> groups)
-            {
-                return groups.Select(g => g.Id).Distinct().Aggregate(0, (hash, id) => hash ^ id.GetHashCode());
-            }
         }
     }
 }

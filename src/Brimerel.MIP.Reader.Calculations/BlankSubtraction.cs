@@ -141,13 +141,13 @@ namespace Brimerel.MIP.Reader.Calculations
             // Go through rows for possible specific blank sample
             foreach (var wavelengthGroup in wavelengthGroups)
             {
-                var samples = wavelengthGroup.Where(r => r.Sample.SampleType == SampleType.Blank && !r.IsSpecificBlank);
-                var blanks = wavelengthGroup.Where(r => r.Sample.SampleType == SampleType.Blank && r.IsSpecificBlank);
+                var generalBlanks = wavelengthGroup.Where(r => r.Sample.SampleType == SampleType.Blank && !r.IsSpecificBlank);
+                var specificBlanks = wavelengthGroup.Where(r => r.Sample.SampleType == SampleType.Blank && r.IsSpecificBlank);
                 var specificSamples = wavelengthGroup.Where(r => r.IsSpecificBlank || r.SpecificBlank != null);
                 var remainSamples = wavelengthGroup.Where(r => !r.IsSpecificBlank && r.SpecificBlank == null);
 
-                PerformSpecificSubtraction(blanks, specificSamples);
-                PerformSubtraction(samples, remainSamples);
+                PerformSpecificSubtraction(specificBlanks, specificSamples);
+                PerformSubtraction(generalBlanks, remainSamples);
             }
 
             return true;

@@ -201,9 +201,9 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
 
                 List<bool> calculationResults = new List<bool>();
-                foreach (var row in rowPerWell)
+                foreach (var wellRows in rowPerWell)
                 {
-                    calculationResults.Add( PerformKineticCalculation(row));
+                    calculationResults.Add( PerformKineticCalculation(wellRows));
                 }
 
                 if (calculationResults.Any(c => c == false))
@@ -238,7 +238,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 .Where(r => r.Saturated == false && r.Disabled == false && !(double.IsNaN(r.Value.Value)))
                 .Where(r => (r.Iteration >= ReadingsBegin) && (r.Iteration <= ReadingsEnd));
 
-            List<double> values = filteredOkRows.Select(r => (double)r.Value.Value).ToList();
+            List<double> values = filteredOkRows.Select(r => r.Value.Value).ToList();
 
             //EARLY EXIT CASE #2 - if CalculationType is unknown
             switch(CalculationType)
@@ -333,8 +333,8 @@ namespace Brimerel.MIP.Reader.Calculations
         {
             Item.SetResultDataType(ResultDataType.Summary, false);
 
-            int kinetics_rows = rows.Count();
-            if (kinetics_rows < 2)
+            int rowCount = rows.Count();
+            if (rowCount < 2)
             {
                 newRow.Value.Value = double.NaN;
                 newRow.Saturated = false;
@@ -353,7 +353,7 @@ namespace Brimerel.MIP.Reader.Calculations
             lastTime = valuesRows[0].MeasurementTime;
             lastValue = valuesRows[0].Value.Value;
 
-            for (int i = 1; i < kinetics_rows; i++)
+            for (int i = 1; i < rowCount; i++)
             {
                 ResultRow row = valuesRows[i];
                 currentTime = row.MeasurementTime;
@@ -554,8 +554,8 @@ namespace Brimerel.MIP.Reader.Calculations
                 Item.SetResultDataType(ResultDataType.PerMeas, false);
             }
 
-            var kinetic_windows = KineticWindow;
-            if (kinetic_windows < 2 || kinetic_windows > 100)
+            var windowSize = KineticWindow;
+            if (windowSize < 2 || windowSize > 100)
             {
                 Errors.Add(new ValidationError()
                 {
@@ -597,10 +597,10 @@ namespace Brimerel.MIP.Reader.Calculations
             newRow.MeasurementTime = double.NaN;
 
             // ordering the metrics by interation
-            List<ResultRow> lastMetricsValues = rows.OrderBy(r => r.Iteration).ToList();
+            List<ResultRow> orderedRows = rows.OrderBy(r => r.Iteration).ToList();
             
             // if there is no data - stop
-            if (lastMetricsValues.Count == 0)
+            if (orderedRows.Count == 0)
             {
                 newRow.Value = new ÜberValue { Value = double.NaN, Unit = string.Empty, ResultValueType = ResultValueTypes.Time };
                 Item.ResultData.Add(newRow);
@@ -636,7 +636,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 maxChange = ChangeValue;
             }
 
-            int lastIndex = lastMetricsValues.Count - kinetic_windows + 1;
+            int lastIndex = orderedRows.Count - windowSize + 1;
             bool allPresent;
             int found = -1;
 
@@ -651,7 +651,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
                 if (positiveChange)
                 {
-                    if (lastMetricsValues[i].Value.Value < baseValue + maxChange)
+                    if (orderedRows[i].Value.Value < baseValue + maxChange)
                     {
                         calculated = true;
                     }
@@ -659,9 +659,9 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         if (calculated)
                         {
-                            for (int j = 1; j < kinetic_windows; ++j)
+                            for (int j = 1; j < windowSize; ++j)
                             {
-                                if (lastMetricsValues[i + j].Value.Value < baseValue + maxChange)
+                                if (orderedRows[i + j].Value.Value < baseValue + maxChange)
                                 {
                                     allPresent = false;
                                     break;
@@ -683,7 +683,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 }
                 else
                 {
-                    if (lastMetricsValues[i].Value.Value > baseValue + maxChange)
+                    if (orderedRows[i].Value.Value > baseValue + maxChange)
                     {
                         calculated = true;
                     }
@@ -691,9 +691,9 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         if (calculated)
                         {
-                            for (int j = 1; j < kinetic_windows; ++j)
+                            for (int j = 1; j < windowSize; ++j)
                             {
-                                if (lastMetricsValues[i + j].Value.Value > baseValue + maxChange)
+                                if (orderedRows[i + j].Value.Value > baseValue + maxChange)
                                 {
                                     allPresent = false;
                                     break;
@@ -719,7 +719,7 @@ namespace Brimerel.MIP.Reader.Calculations
             }
             if (InterpolateTime == false)
             {
-                ResultRow foundRow = lastMetricsValues[found];
+                ResultRow foundRow = orderedRows[found];
                 newRow = ResultRow.Construct<ResultRow, KineticReductionResultRow>(foundRow);
 
                 newRow.Value = new ÜberValue { Value = foundRow.Disabled || foundRow.Saturated ? double.NaN : foundRow.Value.Value, Unit = foundRow.Value.Unit, ResultValueType = foundRow.Value.ResultValueType };
@@ -727,10 +727,10 @@ namespace Brimerel.MIP.Reader.Calculations
                 return true;
             }
 
-            double t0 = lastMetricsValues[found - 1].MeasurementTime;
-            double y0 = lastMetricsValues[found - 1].Value.Value;
-            double t1 = lastMetricsValues[found].MeasurementTime;
-            double y1 = lastMetricsValues[found].Value.Value;
+            double t0 = orderedRows[found - 1].MeasurementTime;
+            double y0 = orderedRows[found - 1].Value.Value;
+            double t1 = orderedRows[found].MeasurementTime;
+            double y1 = orderedRows[found].Value.Value;
 
             double[] xPoints = new[] { t0, t1 };
             double[] yPoints = new[] { y0, y1 };
@@ -764,7 +764,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
             //adjusting on the startTime begining with 0
 
-            searchedForX -= lastMetricsValues.First().MeasurementTime;
+            searchedForX -= orderedRows.First().MeasurementTime;
 
             // data is given in seconds convert the unit
             if (RateUnit == KineticRateUnit.PerSecond)
@@ -780,7 +780,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 searchedForX /= 360000;
             }
 
-            newRow = ResultRow.Construct<ResultRow, KineticReductionResultRow>(lastMetricsValues[found]);
+            newRow = ResultRow.Construct<ResultRow, KineticReductionResultRow>(orderedRows[found]);
             newRow.Value = new ÜberValue { Value = searchedForX, Unit = string.Empty, ResultValueType = ResultValueTypes.Time };            
             Item.ResultData.Add(newRow);
             return true;
@@ -794,21 +794,21 @@ namespace Brimerel.MIP.Reader.Calculations
                 return double.NaN;
             }
 
-            double xxsum = 0, xsum = 0, sum = 0, ysum = 0;
+            double xysum = 0, xxsum = 0, xsum = 0, ysum = 0;
             foreach (ResultRow row in rows)
             {
                 if (!double.IsNaN(row.MeasurementTime) && !double.IsNaN(row.Value.Value))
                 {
                     double x = row.MeasurementTime;
                     double y = row.Value.Value;
-                    xxsum += x * y;
-                    sum += x;
+                    xysum += x * y;
+                    xsum += x;
                     ysum += y;
-                    xsum += x * x;
+                    xxsum += x * x;
                 }
             }
 
-            return (N * xxsum - sum * ysum) / (N * xsum - sum * sum);
+            return (N * xysum - xsum * ysum) / (N * xxsum - xsum * xsum);
         }
 
         private double SolveBaseValue(IEnumerable<ResultRow> rows, int baseline)
@@ -830,8 +830,8 @@ namespace Brimerel.MIP.Reader.Calculations
             }
             else if (baseline < 0)
             {
-                start = rows.Count<ResultRow>() + baseline;
-                end = rows.Count<ResultRow>() - 1;
+                start = rows.Count() + baseline;
+                end = rows.Count() - 1;
             }
 
             baseValue = CalculateAvgValues(start, end, rows);
@@ -842,7 +842,7 @@ namespace Brimerel.MIP.Reader.Calculations
         private double CalculateAvgValues(int start, int end, IEnumerable<ResultRow> rows)
         {
             double result = 0;
-            Int32 presentCounter = 0;
+            Int32 skippedCount = 0;
 
             if ((end - start) < 0 || end > (rows.Count() - 1) || start < 0)
             {
@@ -850,19 +850,19 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             //make a list for calculation
-            List<ResultRow> r = rows.ToList();
+            List<ResultRow> rowList = rows.ToList();
             for (int i = start; i <= end; i++)
             {
-                ResultRowState resultRowState = r[i].BasicValueCheck();
+                ResultRowState resultRowState = rowList[i].BasicValueCheck();
                 if (resultRowState.HasFlag(ResultRowState.Calculateable) == false)
                 {
-                    ++presentCounter;
+                    ++skippedCount;
                     continue;
                 }
 
-                result += r[i].Value.Value;
+                result += rowList[i].Value.Value;
             }
-            var count = end - start + 1 - presentCounter; //number of valid samples
+            var count = end - start + 1 - skippedCount; //number of valid samples
             result = result / count;
 
             return result;

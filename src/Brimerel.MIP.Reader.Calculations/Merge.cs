@@ -42,9 +42,8 @@ namespace Brimerel.MIP.Reader.Calculations
             {
                 foreach (var step in dataStep.Steps)
                 {
-                    var s = step;
-                    Func<ResultTreeNode, ResultItem> retrieveTreeNode = node => node.Step != null && node.Step.Id == s.Id ? (ResultItem)node.Calculation.Item : null;
-                    var item = tree.TraverseTree(retrieveTreeNode) as ResultItem;
+                    Func<ResultTreeNode, ResultItem> retrieveTreeNode = node => node.Step != null && node.Step.Id == step.Id ? node.Calculation.Item : null;
+                    var item = tree.TraverseTree(retrieveTreeNode);
                     if (item != null)
                     {
                         DataSources.Add(item);

@@ -214,12 +214,12 @@ namespace Brimerel.MIP.Reader.Calculations
 				var sortedList = new List<ResultRow>();
 				if (WavelengthType == WavelengthType.Excitation)
 				{
-					sortedList = list.OrderBy<ResultRow, int>(r => r.ExcitationWavelength).ToList();
+					sortedList = list.OrderBy(r => r.ExcitationWavelength).ToList();
 				}
 
 				else
 				{
-					sortedList = list.OrderBy<ResultRow, int>(r => r.EmissionWavelength).ToList();
+					sortedList = list.OrderBy(r => r.EmissionWavelength).ToList();
 				}
 
 				var peakList = PeakSearch(sortedList);
@@ -236,8 +236,8 @@ namespace Brimerel.MIP.Reader.Calculations
 
 				else
 				{
-					var range = peakList.Count - _numberOfPeaksToReport;
-					Item.ResultData.AddRange(peakList.GetRange(range, _numberOfPeaksToReport));
+					var firstIndex = peakList.Count - _numberOfPeaksToReport;
+					Item.ResultData.AddRange(peakList.GetRange(firstIndex, _numberOfPeaksToReport));
 				}
 
 				peakList.Clear();
@@ -257,40 +257,40 @@ namespace Brimerel.MIP.Reader.Calculations
 			for (int i = Window; i < rows.Count() - Window; i++)
 			{
 				var currentRow = rows[i];
-				var data = currentRow.Value.Value;
+				var value = currentRow.Value.Value;
 
 				if (currentRow.Saturated || currentRow.Disabled)
 					currentRow.Value.Value = double.NaN;
 
-				if (data < Threshold || data == 0)
+				if (value < Threshold || value == 0)
 					continue;
 
-				bool du = true;
+				bool isPeak = true;
 				for (int j = Window; j > 0; j--)
 				{
 					var previousRow = rows[i - j];
 					var nextRow = rows[i + j];
 
-					if (previousRow.Value.Value > data)
+					if (previousRow.Value.Value > value)
 					{
-						du = false;
+						isPeak = false;
 						break;
 					}
 
-					if (nextRow.Value.Value > data)
+					if (nextRow.Value.Value > value)
 					{
-						du = false;
+						isPeak = false;
 						break;
 					}
 
-					if (previousRow.Value.Value.Compare(data))
+					if (previousRow.Value.Value.Compare(value))
 					{
-						du = false;
+						isPeak = false;
 						break;
 					}
 				}
 
-				if (du)
+				if (isPeak)
 				{
 					var row = currentRow.Clone(false);
 					row.Value = new ÜberValue { Value = currentRow.Value.Value, ResultValueType = ResultValueTypes.Numeric };
