@@ -31,22 +31,22 @@ namespace Brimerel.MIP.Reader.Calculations
                 {
                     case 0:
                         {
-                            alglib.spline1dbuildcubic(this.XValues, this.YValues, this.XValues.Length, 2, 0.0, 2, 0.0, out alglib.spline1dinterpolant s);
-                            this.SplineInterpolant = s;
+                            alglib.spline1dbuildcubic(this.XValues, this.YValues, this.XValues.Length, 2, 0.0, 2, 0.0, out alglib.spline1dinterpolant interpolant);
+                            this.SplineInterpolant = interpolant;
                             break;
                         }
 
                     case 1:
                         {
-                            alglib.spline1dbuildcubic(this.XValues, this.YValues, out alglib.spline1dinterpolant c1);
-                            this.SplineInterpolant = c1;
+                            alglib.spline1dbuildcubic(this.XValues, this.YValues, out alglib.spline1dinterpolant interpolant);
+                            this.SplineInterpolant = interpolant;
                             break;
                         }
 
                     case 2:
                         {
-                            alglib.spline1dbuildakima(this.XValues, this.YValues, out alglib.spline1dinterpolant a);
-                            this.SplineInterpolant = a;
+                            alglib.spline1dbuildakima(this.XValues, this.YValues, out alglib.spline1dinterpolant interpolant);
+                            this.SplineInterpolant = interpolant;
                             break;
                         }
 
@@ -74,10 +74,10 @@ namespace Brimerel.MIP.Reader.Calculations
         {
             // transform y
             y = this.ApplyYTransformation(y);
-            double tVal = this.ValidateInterpolationYInput(y);
-            if (tVal != 1)
+            double isYValid = this.ValidateInterpolationYInput(y);
+            if (isYValid != 1)
             {
-                return tVal;
+                return isYValid;
             }
 
             // early exit for multiple roots

@@ -74,8 +74,8 @@ namespace Brimerel.MIP.Reader.Calculations
                     {
                         if (EDValues[i].Enabled)
                         {
-                            List<CurveFitResultRow> professorRows = StandardRows[groupId];
-                            DoseResponseResultRow resultRow = ResultRow.Construct<ResultRow, DoseResponseResultRow>(professorRows.First());
+                            List<CurveFitResultRow> standardRows = StandardRows[groupId];
+                            DoseResponseResultRow resultRow = ResultRow.Construct<ResultRow, DoseResponseResultRow>(standardRows.First());
                             resultRow.Disabled = false;
                             resultRow.Saturated = false;
                             if (IsRatio)
@@ -90,10 +90,10 @@ namespace Brimerel.MIP.Reader.Calculations
 
                             if (!Double.IsInfinity(ed) && !Double.IsNaN(ed))
                             {
-                                resultRow.EDLevel = (double)EDValues[i].Value;
+                                resultRow.EDLevel = EDValues[i].Value;
                                 resultRow.EDLevelId = EDValues[i].Id;
                                 resultRow.FittedEDSignal = percentageBasedOnRatio;
-                                resultRow.Value = new ÜberValue { Value = ed, Unit = professorRows.First().Sample.Unit, ResultValueType = ResultValueTypes.Numeric };
+                                resultRow.Value = new ÜberValue { Value = ed, Unit = standardRows.First().Sample.Unit, ResultValueType = ResultValueTypes.Numeric };
                                 resultRow.SampleGroup = groupId;
                                 if (TargetRows.ContainsKey(groupId))
                                 {

@@ -63,8 +63,8 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             ValidationError error = null;
-            var data = new GraphDataCreator(PlateLayout);
-            Data = data.CreateData(parent, out error);
+            var dataCreator = new GraphDataCreator(PlateLayout);
+            Data = dataCreator.CreateData(parent, out error);
             if (error != null)
             {
                 error.StepId = Step.Id;

@@ -67,8 +67,7 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             var y = double.NaN;
-            var obj = new object();
-            Function(Coefficients, new[] { x }, ref y, obj);
+            Function(Coefficients, new[] { x }, ref y, new object());
             return ReverseYTransformation(y);
         }
         protected override double ValidateInterpolationYInput(double y)
@@ -184,9 +183,9 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             double coeffA = default;
-            double coeffD = default;
-            double crossingCoord = default;
+            double coeffB = default;
             double coeffC = default;
+            double coeffD = default;
 
             if (YAxisTransformation == ScaleType.Log) // log / linear
             {
@@ -226,7 +225,7 @@ namespace Brimerel.MIP.Reader.Calculations
                 if (!HasFixedLowerAsymptote && !HasFixedUpperAsymptote)
                 {
                     alglib.logisticfit4(XValues, YValues, XValues.Length,
-                                        out coeffA, out coeffD, out crossingCoord, out coeffC,
+                                        out coeffA, out coeffB, out coeffC, out coeffD,
                                         out _fitReport);
 
                 }
@@ -234,15 +233,15 @@ namespace Brimerel.MIP.Reader.Calculations
                 {
                     alglib.logisticfit4ec(XValues, YValues, XValues.Length,
                                           a, d,
-                                          out coeffA, out coeffD, out crossingCoord, out coeffC,
+                                          out coeffA, out coeffB, out coeffC, out coeffD,
                                           out _fitReport);
                 }
 
                 // Reorder coefficients to what we expect at CurveFitDescription.Function
                 // The lines don't have to be sorted by x, could be decreasing with an inverted y asymptotes
                 Coefficients = incSlope == 1 ?
-                    new[] { coeffA, coeffD, crossingCoord, coeffC }
-                    : new[] { coeffC, -coeffD, crossingCoord, coeffA };
+                    new[] { coeffA, coeffB, coeffC, coeffD }
+                    : new[] { coeffD, -coeffB, coeffC, coeffA };
 
                 RSquared = _fitReport.r2;
                 RMSE = _fitReport.rmserror;
@@ -388,18 +387,18 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             var coeffA = default(double);
-            var coeffD = default(double);
-            var crossingCoord = default(double);
+            var coeffB = default(double);
             var coeffC = default(double);
+            var coeffD = default(double);
             var coeffG = default(double);
 
             try
             {
                 alglib.logisticfit5(XValues, YValues, XValues.Length,
-                                    out coeffA, out coeffD, out crossingCoord, out coeffC, out coeffG,
+                                    out coeffA, out coeffB, out coeffC, out coeffD, out coeffG,
                                     out _fitReport);
 
-                Coefficients = new[] { coeffA, coeffD, crossingCoord, coeffC, coeffG };
+                Coefficients = new[] { coeffA, coeffB, coeffC, coeffD, coeffG };
                 State.IsFitOK = true;
                 RSquared = _fitReport.r2;
                 RMSE = _fitReport.rmserror;

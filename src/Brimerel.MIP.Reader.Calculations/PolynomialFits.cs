@@ -9,14 +9,14 @@ namespace Brimerel.MIP.Reader.Calculations
     // f(x) = a + bx
     public class LinearRegressionFit : PolynomialFit
     {
-        private bool _forceOrgio;
+        private bool _forceThroughOrigin;
         public LinearRegressionFit(
              double[] xValues,
              double[] yValues,
              bool forceThruOrigin = false)
              : base(xValues, yValues, 1)
         {
-            _forceOrgio = forceThruOrigin;
+            _forceThroughOrigin = forceThruOrigin;
             NumberOfNeededDatapoints = 2;
         }
         public double Slope
@@ -36,7 +36,7 @@ namespace Brimerel.MIP.Reader.Calculations
         public bool IsExtrapolate { get; set; }
         public override bool FitIt()
         {
-            if (!_forceOrgio)
+            if (!_forceThroughOrigin)
             {
                 return base.FitIt();
             }
@@ -47,8 +47,8 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             var sumXY = 0.0;
+            var xSquared = 0.0;
             var sumXX = 0.0;
-            var sumX = 0.0;
 
             for (var i = 0; i < XValues.Length; i++)
             {
@@ -56,11 +56,11 @@ namespace Brimerel.MIP.Reader.Calculations
                 var x = XValues[i];
 
                 sumXY += x * y;
-                sumXX = x * x;
-                sumX += sumXX;
+                xSquared = x * x;
+                sumXX += xSquared;
             }
 
-            if (sumX == 0)
+            if (sumXX == 0)
             {
                 State.AddError(CurveFitError.UnHandledError);
                 State.IsFitOK = false;
@@ -68,7 +68,7 @@ namespace Brimerel.MIP.Reader.Calculations
             }
 
             State.IsFitOK = true;
-            Coefficients = new[] { 0.0, sumXY / sumX };
+            Coefficients = new[] { 0.0, sumXY / sumXX };
             RSquared = double.NaN;
             RMSE = double.NaN;
             return State.IsFitOK;
@@ -254,8 +254,7 @@ namespace Brimerel.MIP.Reader.Calculations
             var coeffs = (double[])Coefficients.Clone();
             coeffs[0] -= y;
 
-            var roots = new double[0];
-            PolynomialRootFinding.PolynomialRootsAlglib(coeffs, PolynomialDegree, out roots);
+            PolynomialRootFinding.PolynomialRootsAlglib(coeffs, PolynomialDegree, out double[] roots);
             var xValuesInRange = new List<double>();
             foreach (var root in roots)
             {

@@ -110,10 +110,10 @@ namespace Brimerel.MIP.Reader.Calculations
 
         protected override double ValidateInterpolationYInput(double y)
         {
-            double tVal = base.ValidateInterpolationYInput(y);
-            if (tVal != 1.0)
+            double isYValid = base.ValidateInterpolationYInput(y);
+            if (isYValid != 1.0)
             {
-                return tVal;
+                return isYValid;
             }
 
             if (this.FitCurveSlope == Slope.Increasing)

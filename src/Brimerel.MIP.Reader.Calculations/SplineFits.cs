@@ -20,13 +20,13 @@ namespace Brimerel.MIP.Reader.Calculations
 
             alglib.spline1dinterpolant splineTmp;
             double[,] equationsTmp;
-            var errorCode = default(int);
+            var nodeCount = default(int);
 
             try
             {
                 equationsTmp = Equations;
                 alglib.spline1dbuildlinear(XValues, YValues, out splineTmp);
-                alglib.spline1dunpack(splineTmp, out errorCode, out equationsTmp);
+                alglib.spline1dunpack(splineTmp, out nodeCount, out equationsTmp);
                 SplineInterpolant = splineTmp;
                 Equations = equationsTmp;
                 RMSE = double.NaN;

@@ -128,13 +128,13 @@ namespace Brimerel.MIP.Reader.Calculations
 					continue;
 				}
 
-				foreach (var target in targets
+				foreach (var sampleRows in targets
 					.Where(row => row.SampleGroups.Exists(g => g.Id == fitGroup))
 					.GroupBy(r => r.Sample))
 				{
-					foreach (var row in target)
+					foreach (var row in sampleRows)
 					{
-						var isBlank = row.Disabled || row.Saturated;
+						var isExcluded = row.Disabled || row.Saturated;
 
 						var resultRow = ResultRow.Construct<ResultRow, CurveFitResultRow>(row);
 						resultRow.ParentValue = row.Value.Value;
@@ -146,7 +146,7 @@ namespace Brimerel.MIP.Reader.Calculations
 
 						resultRow.RowType = CurveFitRowType.Fitted;
 						resultRow.FittedSignal = double.NaN;
-						resultRow.FittedConcentration = isBlank
+						resultRow.FittedConcentration = isExcluded
 							? double.NaN
 							: CurveFits[ fitGroup ].GetXGivenY(resultRow.ParentValue, false);
 
@@ -204,8 +204,8 @@ namespace Brimerel.MIP.Reader.Calculations
 		// Create a result row from a point of the saved curve
 		private ResultRow CreateResultRowFromCurvePoint(List<SampleGroup> allTargetGroups, CurvePoint point, Sample sample = null)
 		{
-			var conc = Convert.ToDouble(point.XValue);
-			var value = Convert.ToDouble(point.YValue);
+			var conc = point.XValue;
+			var value = point.YValue;
 
 			var excitationWavelength = ExcitationWavelength;
 			var emissionWavelength = EmissionWavelength;

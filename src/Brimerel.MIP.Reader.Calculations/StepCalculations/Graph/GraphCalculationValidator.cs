@@ -35,8 +35,8 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.Graph
         {
             var wells = step.Wells;
             var allWells = layout.GetAllWells();
-            var wellsNotFoundInPlateLayout = wells.FirstOrDefault(x => !allWells.Contains(x));
-            var wellsWithNoSample = wells.FirstOrDefault(x => x.GetFirstSample() == null);
+            var wellNotFoundInPlateLayout = wells.FirstOrDefault(x => !allWells.Contains(x));
+            var wellWithNoSample = wells.FirstOrDefault(x => x.GetFirstSample() == null);
 
             string message = null;
 
@@ -45,14 +45,14 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.Graph
                 message = string.Format(Calculations.Resources.Calculations.GraphWellMustBeSelected);
             }
 
-            if (wellsWithNoSample != null)
+            if (wellWithNoSample != null)
             {
-                message = string.Format(Calculations.Resources.Calculations.GraphWellMustHaveSample, GetWellDescription(wellsWithNoSample, layout));
+                message = string.Format(Calculations.Resources.Calculations.GraphWellMustHaveSample, GetWellDescription(wellWithNoSample, layout));
             }
 
-            if (wellsNotFoundInPlateLayout != null)
+            if (wellNotFoundInPlateLayout != null)
             {
-                message = string.Format(Calculations.Resources.Calculations.GraphWellNotFound, GetWellDescription(wellsNotFoundInPlateLayout, layout));
+                message = string.Format(Calculations.Resources.Calculations.GraphWellNotFound, GetWellDescription(wellNotFoundInPlateLayout, layout));
             }
 
             if (string.IsNullOrEmpty(message))
@@ -91,7 +91,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.Graph
                 return true;
             }
 
-            string wws = (step.ExcitationWavelength != null && step.EmissionWavelength != null)
+            string wavelengthText = (step.ExcitationWavelength != null && step.EmissionWavelength != null)
                 ? string.Format("{0}nm/{1}nm", step.ExcitationWavelength, step.EmissionWavelength)
                 : string.Format("{0}nm", step.ExcitationWavelength ?? step.EmissionWavelength);
 
@@ -101,7 +101,7 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.Graph
                 Severity = Severity.Warning,
                 Property = step.EmissionWavelength != null ? "EmissionWavelength" : "ExcitationWavelength",
                 StepId = step.Id,
-                Message = string.Format(Calculations.Resources.Calculations.GraphInvalidWavelength, wws)
+                Message = string.Format(Calculations.Resources.Calculations.GraphInvalidWavelength, wavelengthText)
             };
             errors.Add(error);
             return false;

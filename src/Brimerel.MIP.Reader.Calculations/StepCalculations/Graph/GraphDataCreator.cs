@@ -128,21 +128,21 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.Graph
 
         private IGraphChartData CreateEndPointData(ResultRow row)
         {
-            string xValue = string.Empty;
+            string seriesName = string.Empty;
             if(row.ExcitationWavelength != 0 && row.EmissionWavelength != 0) 
             {
-                xValue = string.Format("{0}nm/{1}nm", row.ExcitationWavelength, row.EmissionWavelength);
+                seriesName = string.Format("{0}nm/{1}nm", row.ExcitationWavelength, row.EmissionWavelength);
             }
             else if (row.ExcitationWavelength != 0) 
             {
-                xValue = string.Format("{0}nm", row.ExcitationWavelength);
+                seriesName = string.Format("{0}nm", row.ExcitationWavelength);
             } 
             else if (row.EmissionWavelength != 0) 
             {
-                xValue = string.Format("{0}nm", row.EmissionWavelength);
+                seriesName = string.Format("{0}nm", row.EmissionWavelength);
             }
 
-            return new GraphChartData(xValue, GetWellDescription(row), row.Value != null ? row.Value.Value : 0.0);
+            return new GraphChartData(seriesName, GetWellDescription(row), row.Value != null ? row.Value.Value : 0.0);
         }
 
         private string GetWellDescription(ResultRow row)
