@@ -104,7 +104,7 @@ namespace Brimerel.MIP.Reader.Calculations
             return string.IsNullOrEmpty(error);
         }
 
-        protected abstract List<ResultRow> CollectRows(Step step, ref bool isKinectic, ref bool isMultiwavelength);
+        protected abstract List<ResultRow> CollectRows(Step step, ref bool isKinetic, ref bool isMultiwavelength);
 
         protected virtual List<ResultRow> GetSampleAverageRows(IEnumerable<ResultRow> rows, Sample sample, ResultField field, out string error, bool checkIteration, bool checkWavelength)
         {

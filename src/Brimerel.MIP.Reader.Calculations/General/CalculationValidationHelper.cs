@@ -79,10 +79,10 @@ namespace Brimerel.MIP.Reader.Calculations.General
         public static bool ValidateSampleGroups(List<SampleGroup> sampleGroups, PlateLayout plateLayout, out string error)
         {
             error = null;
-            var currentSampleGroup = sampleGroups.FirstOrDefault(x => plateLayout.SampleGroups.All(y => x.Id != y.Id));
-            if (currentSampleGroup != null)
+            var missingSampleGroup = sampleGroups.FirstOrDefault(x => plateLayout.SampleGroups.All(y => x.Id != y.Id));
+            if (missingSampleGroup != null)
             {
-                error = string.Format(Resources.Calculations.CalculationErrorSampleGroupDoesNotExist, currentSampleGroup.Name);
+                error = string.Format(Resources.Calculations.CalculationErrorSampleGroupDoesNotExist, missingSampleGroup.Name);
                 return false;
             }
             return true;

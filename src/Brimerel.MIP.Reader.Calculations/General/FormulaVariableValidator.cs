@@ -78,12 +78,12 @@ namespace Brimerel.MIP.Reader.Calculations.General
         private bool CheckNameSyntax(List<string> names, Regex regex, List<VariableError> errors)
         {
             var range = Enumerable.Range(0, names.Count);
-            var emptyNames = range.Where(i => string.IsNullOrEmpty(names[i]));
+            var emptyNameIndices = range.Where(i => string.IsNullOrEmpty(names[i]));
             
             //check empty names
-            if (emptyNames.Count() > 0)
+            if (emptyNameIndices.Count() > 0)
             {
-                var emptyErrors = emptyNames.Select(i => new VariableError
+                var emptyErrors = emptyNameIndices.Select(i => new VariableError
                 {
                     CollectionIndex = i,
                     Message = Resources.Calculations.CustomFormulaEmptyVariable
@@ -94,10 +94,10 @@ namespace Brimerel.MIP.Reader.Calculations.General
 
 
             //check name syntax
-            var invalidCharacters = range.Where(i => !regex.IsMatch(names[i]));
-            if (invalidCharacters.Count() > 0)
+            var invalidNameIndices = range.Where(i => !regex.IsMatch(names[i]));
+            if (invalidNameIndices.Count() > 0)
             {
-                var invalidErrors = invalidCharacters.Select(i => new VariableError
+                var invalidErrors = invalidNameIndices.Select(i => new VariableError
                 {
                     CollectionIndex = i,
                     Message = string.Format(Resources.Calculations.CustomFormulaInvalidVariableName, names[i])

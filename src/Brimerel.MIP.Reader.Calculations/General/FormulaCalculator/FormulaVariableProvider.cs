@@ -27,7 +27,7 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
             return Update(variables, out error);
         }
 
-        protected override List<ResultRow> CollectRows(Step step, ref bool isKinectic, ref bool isMultiwavelength)
+        protected override List<ResultRow> CollectRows(Step step, ref bool isKinetic, ref bool isMultiwavelength)
         {
             return _sourceRows;
         }
@@ -36,9 +36,9 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
         {
             error = null;
             var variables = new Dictionary<string, FormulaVariable>();
-            var sampleGroups = _sourceRows.GroupBy(g => g.Sample).ToList();//samples
+            var rowsBySample = _sourceRows.GroupBy(row => row.Sample).ToList();//samples
 
-            foreach (var group in sampleGroups)
+            foreach (var group in rowsBySample)
             {
                 var firstRow = group.FirstOrDefault();
                 bool isCuvette = firstRow != null && firstRow.Plate != null && firstRow.Plate.PlateTemplate.Type == PlateTemplateType.Cuvette;
@@ -65,7 +65,7 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
 
         private bool CreateCuvetteVariables(Plate plate, IEnumerable<ResultRow> rows, Dictionary<string, FormulaVariable> variables, out string error)
         {
-            string id = plate.Name.ToVariableName();
+            string variableName = plate.Name.ToVariableName();
             ResultRow firstRow = rows.FirstOrDefault();
             Sample sample = firstRow?.Sample;
             Replicate replicate = firstRow?.Replicate;
@@ -74,19 +74,19 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
                 Id = Guid.NewGuid(),
                 Sample = sample,
                 Replicate = replicate,
-                Name = id
+                Name = variableName
             };
             return TryAddCuvetteVariable(variable, variables, out error);
         }
 
         private bool CreateSampleAndReplicateVariables(Sample sample, IEnumerable<ResultRow> rows, Dictionary<string, FormulaVariable> variables, out string error)
         {
-            string id = sample.Name.ToVariableName();
+            string variableName = sample.Name.ToVariableName();
             var sampleFormulaVariable = new FormulaVariable
             {
                 Id = Guid.NewGuid(),
                 Sample = sample,
-                Name = id
+                Name = variableName
             };
 
             return TryAddSampleVariable(sampleFormulaVariable, variables, out error) &&
@@ -98,13 +98,13 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
             error = null;
             foreach (var row in sampleRows.Where(x => x.Replicate != null && x.Well != null && x.Plate != null))
             {
-                string id = sample.Name.ToVariableName(row.Well.WellLocationX, row.Well.WellLocationY, row.Plate.PlateTemplate.WellCountY);
+                string variableName = sample.Name.ToVariableName(row.Well.WellLocationX, row.Well.WellLocationY, row.Plate.PlateTemplate.WellCountY);
                 var variable = new FormulaVariable
                 {
                     Id = Guid.NewGuid(),
                     Sample = sample,
                     Replicate = row.Replicate,
-                    Name = id
+                    Name = variableName
                 };
 
                 if (!TryAddReplicateVariable(variable, variables, out error))
@@ -117,37 +117,37 @@ namespace Brimerel.MIP.Reader.Calculations.General.FormulaCalculator
 
         private bool TryAddCuvetteVariable(FormulaVariable variable, Dictionary<string, FormulaVariable> dict, out string error)
         {
-            string id = variable.Name;
-            if (dict.ContainsKey(id))
+            string variableName = variable.Name;
+            if (dict.ContainsKey(variableName))
             {
                 variable = null;
             }
             error = null;
-            dict[id] = variable;
+            dict[variableName] = variable;
             return true;
         }
 
         private bool TryAddSampleVariable(FormulaVariable variable, Dictionary<string, FormulaVariable> dict, out string error)
         {
-            string id = variable.Name;
-            if (dict.ContainsKey(id))
+            string variableName = variable.Name;
+            if (dict.ContainsKey(variableName))
             {
                 variable = null;
             }
             error = null;
-            dict[id] = variable;
+            dict[variableName] = variable;
             return true;
         }
 
         private bool TryAddReplicateVariable(FormulaVariable variable, Dictionary<string, FormulaVariable> dict, out string error)
         {
-            string id = variable.Name;
-            if (dict.ContainsKey(id))
+            string variableName = variable.Name;
+            if (dict.ContainsKey(variableName))
             {
                 variable = null;
             }
             error = null;
-            dict[id] = variable;
+            dict[variableName] = variable;
             return true;
         }
     }

@@ -105,24 +105,24 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.CustomFormula
         {
             error = null;
 
-            var sampleGroups = rows.GroupBy(x => x.Sample);
+            var rowsBySample = rows.GroupBy(x => x.Sample);
 
-            foreach(var group in sampleGroups)
+            foreach(var group in rowsBySample)
             {
                 var replicateGroups = group.GroupBy(x => x.Replicate);
                 foreach(var repGroup in replicateGroups)
                 {
-                    var rowsList = repGroup.ToList();
+                    var replicateRows = repGroup.ToList();
 
-                    if (singleSampleRows.Count != rowsList.Count)
+                    if (singleSampleRows.Count != replicateRows.Count)
                     {
                         error = Resources.Calculations.CustomFormulaMismatchingDimensions;
                         return false;
                     }
 
-                    for(int i = 0; i < rowsList.Count; i++ )
+                    for(int i = 0; i < replicateRows.Count; i++ )
                     {
-                        var ithRow = rowsList[i];
+                        var ithRow = replicateRows[i];
                         ResultRow leftRow = direction == EvaluationDirection.LeftToRight ? singleSampleRows[i] : ithRow;
                         ResultRow rightRow = direction == EvaluationDirection.LeftToRight ? ithRow : singleSampleRows[i];
 

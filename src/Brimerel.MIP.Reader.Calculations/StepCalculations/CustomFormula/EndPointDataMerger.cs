@@ -17,18 +17,18 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.CustomFormula
             return true;
         }
 
-        protected override ResultItem DoMerge(ResultItem item1, ResultItem item2, out string error)
+        protected override ResultItem DoMerge(ResultItem leftItem, ResultItem rightItem, out string error)
         {
             error = null;
             var merged = new ResultItem
             {
                 WavelengthInfo = new WavelengthInfo(),
-                ResultData = new List<ResultRow>(Math.Max(item1.ResultData.Count, item2.ResultData.Count)),
+                ResultData = new List<ResultRow>(Math.Max(leftItem.ResultData.Count, rightItem.ResultData.Count)),
             };
 
             merged.SetResultDataType(ResultDataType.Endpoint);
 
-            if (!MergeRows(item1.ResultData, item2.ResultData, merged.ResultData, out error))
+            if (!MergeRows(leftItem.ResultData, rightItem.ResultData, merged.ResultData, out error))
             {
                 return new ResultItem { WavelengthInfo = new WavelengthInfo() };
             }

@@ -34,13 +34,13 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.CustomFormula.Calcul
             return result;
         }
 
-        protected override List<ResultRow> CollectRows(Step step, ref bool isKinectic, ref bool isMultiwavelength)
+        protected override List<ResultRow> CollectRows(Step step, ref bool isKinetic, ref bool isMultiwavelength)
         {
             var node = FindNode(step);
 
             if (node != null && node.Calculation != null && node.Calculation.Item != null)
             {
-                isKinectic = node.Calculation.Item.IsKinetic;
+                isKinetic = node.Calculation.Item.IsKinetic;
                 isMultiwavelength = node.Calculation.Item.WavelengthInfo.IsMultiWavelength;
             }
 

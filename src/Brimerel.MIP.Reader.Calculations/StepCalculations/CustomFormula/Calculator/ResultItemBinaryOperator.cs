@@ -54,8 +54,8 @@ namespace Brimerel.MIP.Reader.Calculations.StepCalculations.CustomFormula.Calcul
 
             if (left.IsPlainNumber || right.IsPlainNumber)
             {
-                var plainNumberItem = left.IsPlainNumber ? right.ResultItem : left.ResultItem;
-                result = merger.CloneAndEvaluate(left.ResultItem, right.ResultItem, plainNumberItem);
+                var itemToClone = left.IsPlainNumber ? right.ResultItem : left.ResultItem;
+                result = merger.CloneAndEvaluate(left.ResultItem, right.ResultItem, itemToClone);
             }
             else
             {
