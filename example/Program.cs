@@ -42,7 +42,7 @@ namespace Brimerel.MIP.Reader.Calculations.Example
                 var sample = new Sample { Name = s.Name, SampleType = s.Type, Concentration = s.Concentration, Dilution = 1, Groups = { group } };
                 for (var replicate = 0; replicate < 2; replicate++)
                 {
-                    var well = new Well { WellLocationX = plate.Wells.Count / 8, WellLocationY = plate.Wells.Count % 8 };
+                    var well = new Well { WellLocationX = plate.Wells.Count / template.WellCountY, WellLocationY = plate.Wells.Count % template.WellCountY };
                     well.Replicate = new Replicate { Name = (replicate + 1).ToString(), Sample = sample };
                     plate.Wells.Add(well);
                     results.Add(new Result { Well = well, ExcitationWavelength = 450, MeasurementValue = s.Absorbance + (replicate == 0 ? -0.001 : 0.001) });
@@ -71,7 +71,7 @@ namespace Brimerel.MIP.Reader.Calculations.Example
             foreach (var row in blanked.Item.ResultData)
             {
                 var rawRow = raw.Item.ResultData.Single(r => r.Well == row.Well);
-                Console.WriteLine($"{row.Sample.Name,-10} {CommonHelpers.GetWellAddress(row.Well.WellLocationY, 8, row.Well.WellLocationX),-5} {rawRow.Value.Value,10:0.000}  {row.Value.Value,7:0.000}");
+                Console.WriteLine($"{row.Sample.Name,-10} {CommonHelpers.GetWellAddress(row.Well.WellLocationY, template.WellCountY, row.Well.WellLocationX),-5} {rawRow.Value.Value,10:0.000}  {row.Value.Value,7:0.000}");
             }
 
             var fit = curve.CurveFits[group.Id];
@@ -81,7 +81,7 @@ namespace Brimerel.MIP.Reader.Calculations.Example
             Console.WriteLine("Sample     Well  Concentration");
             foreach (var row in curve.Item.ResultData.Where(r => r.Sample.SampleType == SampleType.Unknown))
             {
-                Console.WriteLine($"{row.Sample.Name,-10} {CommonHelpers.GetWellAddress(row.Well.WellLocationY, 8, row.Well.WellLocationX),-5} {row.Value.Value,13:0.00}");
+                Console.WriteLine($"{row.Sample.Name,-10} {CommonHelpers.GetWellAddress(row.Well.WellLocationY, template.WellCountY, row.Well.WellLocationX),-5} {row.Value.Value,13:0.00}");
             }
 
             foreach (var error in raw.Errors.Concat(blanked.Errors).Concat(curve.Errors))

@@ -22,13 +22,13 @@ namespace Brimerel.MIP.Platform.Common
             }
 
             string x = Axis("x", xAxisTransformation);
-            var text = new StringBuilder(Axis("y", yAxisTransformation) + " = " + Format(coefficients[0], decimals));
+            var equation = new StringBuilder(Axis("y", yAxisTransformation) + " = " + Format(coefficients[0], decimals));
             for (int k = 1; k < coefficients.Length; k++)
             {
-                text.Append(Signed(coefficients[k], decimals)).Append('·').Append(Power(x, k));
+                equation.Append(Signed(coefficients[k], decimals)).Append('·').Append(Power(x, k));
             }
 
-            return text.ToString();
+            return equation.ToString();
         }
 
         /// <summary>
@@ -42,14 +42,14 @@ namespace Brimerel.MIP.Platform.Common
             }
 
             string x = Axis("x", xAxisTransformation);
-            var text = new StringBuilder(Axis("y", yAxisTransformation) + " = a");
+            var equation = new StringBuilder(Axis("y", yAxisTransformation) + " = a");
             for (int k = 1; k < coefficients.Length; k++)
             {
-                text.Append(" + ").Append(Letters[k]).Append('·').Append(Power(x, k));
+                equation.Append(" + ").Append(Letters[k]).Append('·').Append(Power(x, k));
             }
 
             Fill(coefficients, coefficientsOut, Letters);
-            return text.ToString();
+            return equation.ToString();
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace Brimerel.MIP.Platform.Common
 
         private static string Logistic(string x, string y, string a, string b, string c, string d, string minusD, string g)
         {
-            string text = y + " = " + d + " + (" + a + minusD + ")/(1 + (" + x + "/" + c + ")^" + b + ")";
-            return g == null ? text : text + "^" + g;
+            string equation = y + " = " + d + " + (" + a + minusD + ")/(1 + (" + x + "/" + c + ")^" + b + ")";
+            return g == null ? equation : equation + "^" + g;
         }
 
         private static void Fill(double[] coefficients, Dictionary<string, string> coefficientsOut, string letters)

@@ -38,8 +38,8 @@ namespace Brimerel.MIP.Reader.Domain
         /// </summary>
         public static string ExtractSampleFromReplicateVariableName(string variableName)
         {
-            var separator = variableName.LastIndexOf(' ');
-            return separator < 1 ? null : variableName.Substring(1, separator - 1);
+            var separatorIndex = variableName.LastIndexOf(' ');
+            return separatorIndex < 1 ? null : variableName.Substring(1, separatorIndex - 1);
         }
 
         public static string ToSymbol(this string name)
