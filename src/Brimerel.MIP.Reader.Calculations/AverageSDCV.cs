@@ -83,7 +83,7 @@ namespace Brimerel.MIP.Reader.Calculations
                             sdResult = Statistics.StandardDeviation(dataPoints);
                             cvResult = Statistics.RSD(dataPoints);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             throw;
                         }
